@@ -1,0 +1,70 @@
+using System;
+using Android.Media;
+using Android.Net;
+using Android.Webkit;
+using Android.Widget;
+using JalreRex.Shared;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace JalreRex.Droid.CustomRenderer
+{
+    /// <summary>
+    /// Plays VideoSource in a looping VideoView inflated from a layout.
+    /// </summary>
+    public class VideoPlayerViewRenderer : ViewRenderer<VideoPlayerView, DrawView>
+    {
+        VideoView videoView;
+        Android.Views.View view;
+        int width;
+        int height;
+        string Source;
+
+        protected override void OnElementChanged(ElementChangedEventArgs<VideoPlayerView> e)
+        {
+            base.OnElementChanged(e);
+            var activity = this.Context as Android.App.Activity;
+
+            var view = activity.LayoutInflater.Inflate(Resource.Layout.VideoLayout, this, false);
+            this.view = view;
+            
+
+            AddView(this.view);
+           
+            videoView = this.FindViewById<VideoView>(Resource.Id.video_player_view);
+            // Source comes from the new element or, when detaching, the old one; a null source
+            // fails in Uri.Parse.
+            Source = (e.NewElement ?? e.OldElement).VideoSource;
+            var uri = Android.Net.Uri.Parse(Source);
+            videoView.SetVideoURI(uri);
+            // The surface is put on top so the video is not hidden behind the window.
+            videoView.SetZOrderOnTop(true);
+            videoView.SetZOrderMediaOverlay(true);
+            activity.RunOnUiThread(() => videoView.Start());
+            videoView.SetOnPreparedListener(new Preparehandler());
+            MainActivity.Instance.HideSystemUI();
+        }
+
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            base.OnLayout(changed, l, t, r, b);
+            width = r - l;
+            height = b - t;
+
+            view.Layout(0, 0, width, height);
+            videoView.Layout(0, 0, width, height);
+            // Fixed buffer size makes the video fill the view rather than keeping the source size.
+            videoView.Holder.SetFixedSize(width, height);
+        }
+    }
+
+    class Preparehandler : Java.Lang.Object, MediaPlayer.IOnPreparedListener
+    {
+        public void OnPrepared(MediaPlayer mp)
+        {
+            // Looping has to be set once the player is prepared, since the MediaPlayer is only
+            // reachable here.
+            mp.Looping = true;
+        }
+    }
+}

@@ -1,0 +1,69 @@
+using Android.Graphics;
+using Android.Views;
+using Android.Widget;
+
+using Android.App;
+using Android.Content;
+using Android.OS;
+
+using JalreRex.Interfaces;
+using Android.Media;
+using Xamarin.Forms;
+using JalreRex.Droid;
+using JalreRex.Droid.CustomRenderer;
+
+[assembly : Dependency (typeof (JalreRex.Droid.DependencyServices.CameraOperation))]
+namespace JalreRex.Droid.DependencyServices
+{
+    /// <summary>
+    /// Forwards to the live CameraRenderer1 instance. ChangeFlash, SwitchCamera, TakePicture and
+    /// TakeBoomerangPicture assume it exists, while StartCamera and TryToFocus skip when it is
+    /// null.
+    /// </summary>
+    public class CameraOperation : ICameraOperation
+    {
+        public void ChangeFlash()
+        {
+            CameraRenderer1.Instance.ChangeFlash();
+        }
+
+        public void SwitchCamera()
+        {
+			CameraRenderer1.Instance.SwitchCamera ();
+        }
+
+        public void TakePicture()
+        {
+			CameraRenderer1.Instance.TakePicture ();
+        }
+
+        public bool IsFlashOn()
+        {
+			// Returns true whenever a renderer instance exists.
+			if (CameraRenderer1.Instance == null)
+				return false;
+
+			return true;
+        }
+
+        public void StartCamera()
+        {
+            if (CameraRenderer1.Instance != null)
+                CameraRenderer1.Instance.StartCamera();
+        }
+
+        public void StopCamera()
+        {
+        }
+
+        public void TryToFocus()
+        {
+			if (CameraRenderer1.Instance != null)
+				CameraRenderer1.Instance.TryToFocus (new Xamarin.Forms.Point (0, 0));
+        }
+
+		public  void TakeBoomerangPicture() {
+			CameraRenderer1.Instance.TakeBoomerangPicture();
+		}
+    }
+}

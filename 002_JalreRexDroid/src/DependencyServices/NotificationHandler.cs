@@ -1,0 +1,19 @@
+using JalreRex.Interfaces;
+
+[assembly: Xamarin.Forms.Dependency(typeof(JalreRex.Droid.DependencyServices.NotificationHandler))]
+namespace JalreRex.Droid.DependencyServices
+{
+    public class NotificationHandler : INotificationHandler
+    {
+              
+        public void Notify(string title, string text)
+        {
+        }
+
+        public void MakeToast(string message, int duration)
+        {
+            // Zero maps to Short; any other value shows a Long toast.
+            Android.Widget.Toast.MakeText(Android.App.Application.Context, message, (duration == 0 ? Android.Widget.ToastLength.Short : Android.Widget.ToastLength.Long)).Show();
+        }
+    }
+}
