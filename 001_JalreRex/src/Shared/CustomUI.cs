@@ -88,6 +88,11 @@ namespace JalreRex.Shared
 			Content = sl_container;
 		}
 
+		public ImageViewer (string img_url, bool showButton, bool isPIP, DataPath dataPath, ICommand TappedCommand, ICommand ShareCommand, ICommand PrintCommand, ICommand EmailCommand, bool disableResponsive)
+			: this (img_url, false, 0, 0, isPIP, dataPath, TappedCommand, ShareCommand, PrintCommand, EmailCommand, showButton)
+		{
+		}
+
 		public void ReloadVideo ()
 		{
 			rl.Children.Clear ();

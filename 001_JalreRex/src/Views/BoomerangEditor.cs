@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using JalreRex.Shared;
 using JalreRex.Model;
-using JalreRex.Animation;
 using JalreRex.Interfaces;
 using System.Collections.Generic;
 

@@ -125,7 +125,7 @@ namespace JalreRex.Views
 				foreach (var tag in JalreRexApp.InitialParameter.PublicTags) {
 					Frame frame=new Frame{ BackgroundColor = Color.LightGray, Padding=3, CornerRadius=5,HasShadow=false};
 					// Small screens get the larger font size, 20 against 12.
-					frame.Content = new  Label{ Text=tag, FontSize=JalreRexApp.ScreenType== ScreenType.Small? 20:12};
+					frame.Content = new  Label{ Text=tag, FontSize=JalreRexApp.ScreenType== SCREEN_TYPE.SMALL? 20:12};
 					frame.GestureRecognizers.Add(new TapGestureRecognizer{
 						Command = new Command(async () =>
 							{

@@ -317,10 +317,10 @@ namespace JalreRex.Views
                         {
 
                         }
-                    }), position: position.bottom, Size: 30) { WidthRequest = 120, HorizontalOptions = LayoutOptions.Center });
-                sl_upperbutton.Children.Add(new FAButtonWithLabel(FAIcon.Home, "Home", BackToHomeCommand, position: position.bottom, Size: 30) { WidthRequest = 120 });
+                    }), pos: position.bottom, iconsize: 30) { WidthRequest = 120, HorizontalOptions = LayoutOptions.Center });
+                sl_upperbutton.Children.Add(new FAButtonWithLabel(FAIcon.Home, "Home", BackToHomeCommand, pos: position.bottom, iconsize: 30) { WidthRequest = 120 });
                 if (!JalreRexApp.IsFromHistoryPage && !JalreRexApp.IsFromScannerPage)
-                    sl_upperbutton.Children.Add(new FAButtonWithLabel(FAIcon.Refresh, "Snap Again", SnapAgainCommand, position: position.bottom, Size: 30) { WidthRequest = 120});
+                    sl_upperbutton.Children.Add(new FAButtonWithLabel(FAIcon.Refresh, "Snap Again", SnapAgainCommand, pos: position.bottom, iconsize: 30) { WidthRequest = 120});
                 layout.Children.Add(sl_upperbutton);
                 // The flag is cleared before any network call. A load that fails below therefore
                 // leaves it false, which hides print and picture-in-picture on the viewers and
@@ -421,8 +421,8 @@ namespace JalreRex.Views
 
                 if (data.Images.Count > 1)
                 {
-                    sl_upperbutton.Children.Add(new FAButtonWithLabel(FAIcon.Download, "Download all", DownloadAllCommand, position: position.bottom, Size: 30) { WidthRequest = 120 });
-                    sl_upperbutton.Children.Add(new FAButtonWithLabel(FAIcon.Email, "Email All", EmailAllCommand, position: position.bottom, Size: 30) { WidthRequest = 120 });
+                    sl_upperbutton.Children.Add(new FAButtonWithLabel(FAIcon.Download, "Download all", DownloadAllCommand, pos: position.bottom, iconsize: 30) { WidthRequest = 120 });
+                    sl_upperbutton.Children.Add(new FAButtonWithLabel(FAIcon.Email, "Email All", EmailAllCommand, pos: position.bottom, iconsize: 30) { WidthRequest = 120 });
                 }
                 // data.Video is dereferenced without a null check, so the response is expected to
                 // always carry a Video object and leave only its Url empty when there is no video.
@@ -434,7 +434,7 @@ namespace JalreRex.Views
                     videopath = await Extensions.DownloadFile(data.Video, false);
                     VideoViewer = new ImageViewer(videopath, true, data.Width, data.Height, false, data.Video, TappedCommand, ShareVideoCommand, null, null, false);
 
-                    if (JalreRexApp.ScreenType == ScreenType.Tablet)
+                    if (JalreRexApp.ScreenType == SCREEN_TYPE.LARGE)
                     {
                         VideoViewer.WidthRequest = JalreRexApp.ScreenResolution.Width / 2;
                         VideoViewer.HorizontalOptions = LayoutOptions.Center;
