@@ -19,6 +19,8 @@ using Size = Android.Util.Size;
 using Point = Xamarin.Forms.Point;
 using Path = System.IO.Path;
 
+[assembly: ExportRenderer(typeof(JalreRex.Views.CameraPage), typeof(JalreRex.Droid.CustomRenderer.CameraRenderer1))]
+
 namespace JalreRex.Droid.CustomRenderer
 {
     /// <summary>

@@ -7,6 +7,8 @@ using JalreRex.Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(JalreRex.Shared.CanvasView), typeof(JalreRex.Droid.CustomRenderer.CanvasViewRenderer))]
+
 namespace JalreRex.Droid.CustomRenderer
 {
     /// <summary>
@@ -73,17 +75,17 @@ namespace JalreRex.Droid.CustomRenderer
         {
             switch (command)
             {
-                case CanvasViewCommand.StartPreview:                
+                case CanvasViewCommand.startAnim:                
                     // Starts a preview at a fixed 250 ms per frame, without the boomerang flag.
                     cv.startAnimation(frames, 250);
                     break;
-                case CanvasViewCommand.StopPreview:
+                case CanvasViewCommand.stopAnim:
                     cv.stopAnimation();
                     break;
-                case CanvasViewCommand.Normal_FPS:
+                case CanvasViewCommand.updateTimespan:
                     cv.updateTimespan(JalreRexApp.BoomerangFrameRate);
                     break;
-                case CanvasViewCommand.ResumePreview:
+                case CanvasViewCommand.restart:
                     cv.restartAnim();
                     break;
                 default:

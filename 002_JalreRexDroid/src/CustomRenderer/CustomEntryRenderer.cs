@@ -1,6 +1,8 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(JalreRex.Shared.CustomEntry), typeof(JalreRex.Droid.CustomRenderer.CustomEntryRenderer))]
+
 namespace JalreRex.Droid.CustomRenderer
 {
     /// <summary>

@@ -2,6 +2,8 @@ using JalreRex.Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(JalreRex.Shared.FontAwesomeIcon), typeof(JalreRex.Droid.CustomRenderer.FontAwesomeIconRenderer))]
+
 namespace JalreRex.Droid.CustomRenderer
 {
     public class FontAwesomeIconRenderer : LabelRenderer

@@ -6,6 +6,8 @@ using JalreRex.Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(JalreRex.Shared.ImageWithTouch), typeof(JalreRex.Droid.CustomRenderer.ImageWithTouchRenderer))]
+
 namespace JalreRex.Droid.CustomRenderer
 {
     /// <summary>
@@ -58,10 +60,10 @@ namespace JalreRex.Droid.CustomRenderer
         {
             switch(command)
             {
-                case DrawingCommand.StartDrawing:
+                case DrawingCommand.Enable:
                     dv.AllowDrawing = true;
                     break;
-                case DrawingCommand.StopDrawing:
+                case DrawingCommand.Disable:
                     dv.AllowDrawing = false;
                     break;
                 case DrawingCommand.Clear:

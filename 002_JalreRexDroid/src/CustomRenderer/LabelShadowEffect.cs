@@ -7,6 +7,9 @@ using JalreRex.Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ResolutionGroupName("Torretor")]
+[assembly: ExportEffect(typeof(JalreRex.Droid.CustomRenderer.LabelShadowEffect), "LabelShadowEffect")]
+
 namespace JalreRex.Droid.CustomRenderer
 {
    /// <summary>

@@ -2,6 +2,8 @@ using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(JalreRex.Shared.RotateFrame), typeof(JalreRex.Droid.CustomRenderer.RotateFrameRenderer))]
+
 namespace JalreRex.Droid.CustomRenderer
 {
     /// <summary>

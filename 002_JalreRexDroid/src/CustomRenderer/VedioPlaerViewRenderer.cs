@@ -7,6 +7,8 @@ using JalreRex.Shared;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(JalreRex.Shared.VideoPlayerView), typeof(JalreRex.Droid.CustomRenderer.VideoPlayerViewRenderer))]
+
 namespace JalreRex.Droid.CustomRenderer
 {
     /// <summary>

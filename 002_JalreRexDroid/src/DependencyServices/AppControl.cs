@@ -6,7 +6,6 @@ using Android.Content;
 using System.Net.Http;
 
 using JalreRex.Droid;
-using JalreRex.Model.ViewModel;
 using System.Reflection;
 using Android.Content.PM;
 using Android.Util;

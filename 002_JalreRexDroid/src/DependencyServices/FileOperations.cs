@@ -279,10 +279,10 @@ namespace JalreRex.Droid.DependencyServices
 
 				
 				switch (filter) {
-				case FILENAME_FILTER.STARTWITH:
+				case FILENAME_FILTER.StartWith:
 					ret = matches.Where (p => p.Name.StartsWith (key)).Select(p=>p.Name).ToList();
 					break;
-				case FILENAME_FILTER.CONTAINS:
+				case FILENAME_FILTER.Contains:
 					ret = matches.Where (p => p.Name.Contains (key)).Select(p=>p.Name).ToList();
 					break;
 				default:

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+
+using Android.Graphics;
+using JalreRex.Model;
+
+namespace JalreRex.Droid
+{
+	/// <summary>
+	/// Bitmap work shared by the dependency services and the camera renderer.
+	/// </summary>
+	public class Helpers
+	{
+		/// <summary>
+		/// Draws the frame template over the photo, stretched to the photo's size. With
+		/// recycleSource the photo's bitmap is freed.
+		/// </summary>
+		public static Bitmap ApplyTemplate(Bitmap source, string templatePath, bool recycleSource)
+		{
+			if (string.IsNullOrEmpty(templatePath) || !File.Exists(templatePath))
+				return source;
+
+			var result = Bitmap.CreateBitmap(source.Width, source.Height, Bitmap.Config.Argb8888);
+			var canvas = new Canvas(result);
+			canvas.DrawBitmap(source, 0, 0, null);
+			var template = BitmapFactory.DecodeFile(templatePath);
+			canvas.DrawBitmap(template, null, new RectF(0, 0, source.Width, source.Height), new Paint { FilterBitmap = true });
+			template.Recycle();
+			if (recycleSource)
+				source.Recycle();
+			return result;
+		}
+
+		public static Bitmap ResizeImage(Bitmap source, int width, int height)
+		{
+			return Bitmap.CreateScaledBitmap(source, width, height, true);
+		}
+
+		/// <summary>
+		/// Writes the bitmap as a JPEG named after the prefix and the time into folder, or
+		/// PATH.TEMP_FINAL when folder is empty, and returns its path.
+		/// </summary>
+		public static async Task<string> CreateFinalFile(Bitmap bitmap, string prefix, string folder, bool async)
+		{
+			if (string.IsNullOrEmpty(folder))
+				folder = PATH.TEMP_FINAL;
+			Directory.CreateDirectory(folder);
+			var path = System.IO.Path.Combine(folder, string.Format("{0}{1}.jpg", prefix, DateTime.UtcNow.Ticks));
+			if (async)
+				await Task.Run(() => SaveBitmap(path, bitmap));
+			else
+				SaveBitmap(path, bitmap);
+			return path;
+		}
+
+		public static void SaveBitmap(string path, Bitmap bitmap)
+		{
+			Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+			using (var stream = new FileStream(path, FileMode.Create))
+			{
+				bitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
+			}
+		}
+	}
+}

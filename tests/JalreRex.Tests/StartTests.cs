@@ -1,0 +1,31 @@
+using System.Linq;
+using Xunit;
+
+namespace JalreRex.Tests
+{
+	public class StartTests
+	{
+		[Fact]
+		public void HomeShowsAndSaysWhenTheServerIsUnreachable()
+		{
+			var phone = AppRun.Start("127.0.0.1:1");
+			Assert.Contains("Type event hashtag to start snapping photos", phone.Screen());
+			Assert.Contains("toast: Please check your internet connection", phone.Events);
+		}
+
+		[Fact]
+		public void AboutOpensTheContacts()
+		{
+			var phone = AppRun.Start("127.0.0.1:1");
+			phone.Tap(6);
+			var screen = phone.Screen();
+			Assert.Contains("== ABOUT ==", screen);
+			Assert.Contains("Version 2.4.6.4", screen);
+			phone.Tap(1);
+			phone.Tap(2);
+			phone.Tap(3);
+			var uris = phone.Events.Where(e => e.StartsWith("uri: ")).ToList();
+			Assert.Equal(new[] { "uri: tel:+6200 0000 0000", "uri: mailto:info@picstand.example", "uri: http://picstand.example/" }, uris.Skip(uris.Count - 3));
+		}
+	}
+}
