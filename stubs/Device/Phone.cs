@@ -152,7 +152,7 @@ namespace JalreRex.Device
 				return;
 			}
 			if (element is Label label && !string.IsNullOrWhiteSpace(label.Text))
-				sb.AppendLine(Glyph(label.Text));
+				sb.AppendLine(Glyph(label));
 			foreach (var child in ((IElementController)element).LogicalChildren.ToList())
 				Walk(child, sb, found);
 		}
@@ -162,7 +162,7 @@ namespace JalreRex.Device
 			if (element is VisualElement visual && !visual.IsVisible)
 				yield break;
 			if (element is Label label && !string.IsNullOrWhiteSpace(label.Text))
-				yield return Glyph(label.Text);
+				yield return Glyph(label);
 			foreach (var child in ((IElementController)element).LogicalChildren)
 				foreach (var text in Texts(child))
 					yield return text;
@@ -171,7 +171,7 @@ namespace JalreRex.Device
 		static Dictionary<string, string> glyphs;
 
 		/// <summary>An icon glyph is shown by its FAIcon name.</summary>
-		static string Glyph(string text)
+		static string Glyph(Label label)
 		{
 			if (glyphs == null)
 				glyphs = typeof(JalreRex.Shared.FontAwesomeIcon).Assembly.GetType("JalreRex.Shared.FAIcon")?
@@ -179,7 +179,7 @@ namespace JalreRex.Device
 					.Where(f => f.FieldType == typeof(string))
 					.GroupBy(f => (string)f.GetValue(null) ?? "")
 					.ToDictionary(g => g.Key, g => "<" + g.First().Name + ">") ?? new Dictionary<string, string>();
-			return glyphs.TryGetValue(text, out var name) && text.Any(c => c > 0xE000) ? name : text;
+			return label is JalreRex.Shared.FontAwesomeIcon && glyphs.TryGetValue(label.Text, out var name) ? name : label.Text;
 		}
 
 		Element Item(int n)

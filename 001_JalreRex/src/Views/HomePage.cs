@@ -309,7 +309,10 @@ namespace JalreRex.Views
                 var tags = JalreRexApp.InitialParameter.PublicTags;
 				// The app exits after the alert, whether or not a store link matched the OS
 				// string. Only "android" and "ios" open a store page.
+				// Shown once the page is up: the constructor waits for this method, so an alert
+				// awaited here could never appear.
 				if (JalreRexApp.InitialParameter.MinVersion > JalreRexApp.VersionNumber)
+				Device.BeginInvokeOnMainThread(async () =>
 				{
 					await DisplayAlert("Update required!", "This application was out of date. Go to the store?", "Ok");
 					if (JalreRexApp.OS == "android")
@@ -321,7 +324,7 @@ namespace JalreRex.Views
 						Device.OpenUri(new Uri("https://itunes.apple.com/us/app/event-pics/id0000000000"));
 					}
 					app.Exit();
-				}
+				});
             }
             else
             {

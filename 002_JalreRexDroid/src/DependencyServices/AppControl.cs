@@ -26,6 +26,7 @@ namespace JalreRex.Droid.DependencyServices
 
 		public void Exit()
 		{
+			((Android.App.Activity)Forms.Context).Finish();
 		}
 
 		public string GetTitle()

@@ -1,0 +1,76 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace JalreRex.Tests
+{
+	/// <summary>
+	/// The event server replacement, started on a free 127.0.0.1 port over a data folder the test
+	/// writes.
+	/// </summary>
+	public sealed class EventServer : IDisposable
+	{
+		readonly Process process;
+
+		public EventServer(string name = null, int port = 0)
+		{
+			Data = Path.Combine(Path.GetTempPath(), "jalrerex-server-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Data);
+			File.WriteAllText(Path.Combine(Data, "init.json"), "{\"MinVersion\":0,\"PublicTags\":[\"demoparty\"]}");
+			if (port == 0)
+			{
+				var listener = new TcpListener(IPAddress.Loopback, 0);
+				listener.Start();
+				port = ((IPEndPoint)listener.LocalEndpoint).Port;
+				listener.Stop();
+			}
+			Host = "127.0.0.1:" + port;
+			var bin = new DirectoryInfo(AppContext.BaseDirectory);
+			var root = bin;
+			while (!File.Exists(Path.Combine(root.FullName, "JalreRex.sln")))
+				root = root.Parent;
+			var dll = Path.Combine(root.FullName, "stubs", "Server", "bin", bin.Parent.Name, bin.Name, "JalreRex.Server.dll");
+			var start = new ProcessStartInfo("dotnet") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			foreach (var arg in new[] { dll, "--urls", "http://" + Host, "--data", Data })
+				start.ArgumentList.Add(arg);
+			if (name != null)
+			{
+				start.ArgumentList.Add("--name");
+				start.ArgumentList.Add(name);
+			}
+			process = Process.Start(start);
+			process.OutputDataReceived += (s, e) => { };
+			process.ErrorDataReceived += (s, e) => { };
+			process.BeginOutputReadLine();
+			process.BeginErrorReadLine();
+			using (var client = new HttpClient())
+				for (int i = 0; i < 200; i++)
+				{
+					try
+					{
+						if (client.GetAsync("http://" + Host + "/api/jalrerex/init").Result.IsSuccessStatusCode)
+							return;
+					}
+					catch (AggregateException)
+					{
+					}
+					Thread.Sleep(100);
+				}
+			throw new InvalidOperationException("The event server did not start");
+		}
+
+		public string Host { get; private set; }
+		public string Data { get; private set; }
+
+		public void Dispose()
+		{
+			try { process.Kill(true); } catch (InvalidOperationException) { }
+			process.WaitForExit(5000);
+			try { Directory.Delete(Data, true); } catch (IOException) { }
+		}
+	}
+}
