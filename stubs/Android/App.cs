@@ -35,6 +35,7 @@ namespace Android.App
 		public Activity()
 		{
 			Current = this;
+			Android.Hardware.Camera.Reset();
 			Window = new Android.Views.Window(this);
 			LayoutInflater = new Android.Views.LayoutInflater(this);
 		}
@@ -171,6 +172,9 @@ namespace Android.Hardware
 		}
 
 		public static Camera Open() => Open((int)CameraFacing.Back);
+
+		/// <summary>A new start of the app holds no camera.</summary>
+		internal static void Reset() => Opened = null;
 
 		public Parameters GetParameters() => parameters.Copy();
 		public void SetParameters(Parameters value) => parameters = value.Copy();

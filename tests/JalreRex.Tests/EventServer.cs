@@ -63,6 +63,21 @@ namespace JalreRex.Tests
 			throw new InvalidOperationException("The event server did not start");
 		}
 
+		/// <summary>Writes an event folder: its event.json and blank template and sticker files.</summary>
+		public void AddEvent(string id, string tag, string[] templates, string[] stickers = null, bool requireLogin = false)
+		{
+			var dir = Path.Combine(Data, id);
+			Directory.CreateDirectory(dir);
+			foreach (var file in templates)
+				AppRun.Picture(Path.Combine(dir, file), 12, 18, SkiaSharp.SKColors.Red, SkiaSharp.SKColors.Transparent);
+			foreach (var file in stickers ?? new string[0])
+				AppRun.Picture(Path.Combine(dir, file), 4, 4, SkiaSharp.SKColors.Yellow, SkiaSharp.SKColors.Yellow);
+			File.WriteAllText(Path.Combine(dir, "event.json"), "{\"Id\":1,\"TemplateFile\":\"" + string.Join(",", templates) + "\",\"StickerFiles\":\"" + string.Join(",", stickers ?? new string[0]) +
+				"\",\"IsPrint\":true,\"CaptureMode\":\"NORMAL\",\"RequireLogin\":" + (requireLogin ? "true" : "false") +
+				",\"Project\":{\"IdProject\":\"" + id + "\",\"Name\":\"Event " + id + "\",\"Tags\":\"#" + tag + "\",\"LastUpdateDate\":\"2026-01-01T00:00:00Z\"},\"Template\":{\"Name\":\"Classic\"}," +
+				"\"Title\":\"Event " + id + "\",\"Description\":\"about " + id + "\",\"Date\":\"2026-01-01T00:00:00Z\",\"EndDate\":\"2099-01-01T00:00:00Z\"}");
+		}
+
 		public string Host { get; private set; }
 		public string Data { get; private set; }
 
