@@ -80,6 +80,27 @@ namespace Xamarin.Forms
 			}
 		}
 
+		/// <summary>The app's isolated storage, kept in a folder.</summary>
+		class FolderStorage : IIsolatedStorageFile
+		{
+			readonly string root;
+
+			public FolderStorage(string root)
+			{
+				this.root = root;
+				Directory.CreateDirectory(root);
+			}
+
+			string Full(string path) => Path.Combine(root, path.TrimStart('/'));
+
+			public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+			public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+			public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+			public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+			public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+			public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+		}
+
 		class HeadlessPlatformServices : IPlatformServices
 		{
 			public bool IsInvokeRequired => !UiThread.IsCurrent;
@@ -116,7 +137,7 @@ namespace Xamarin.Forms
 					return new MemoryStream(await client.GetByteArrayAsync(uri));
 			}
 
-			public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+			public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStorage(Path.Combine(Path.GetTempPath(), "jalrerex-isolated"));
 
 			public void OpenUriAction(Uri uri) => DeviceEvents.Show("uri", uri.ToString());
 
