@@ -64,7 +64,16 @@ namespace JalreRex.Droid
 			if (requestCode == REQUEST_CODE.OPEN_GALLERY && PickImageTaskCompletionSource != null)
 			{
 				if (resultCode == Result.Ok && data != null && data.Data != null)
-					PickImageTaskCompletionSource.SetResult(ContentResolver.OpenInputStream(data.Data));
+				{
+					// A copy resized like the captures, so the crop page knows the picture's size.
+					var picked = System.IO.Path.Combine(PATH.TEMP_RAW, "picked.jpg");
+					Directory.CreateDirectory(PATH.TEMP_RAW);
+					using (var source = ContentResolver.OpenInputStream(data.Data))
+					using (var copy = File.Create(picked))
+						source.CopyTo(copy);
+					new BitmapService().Resize(picked, 1200);
+					PickImageTaskCompletionSource.SetResult(File.OpenRead(picked));
+				}
 				else
 					PickImageTaskCompletionSource.SetResult(null);
 				return;

@@ -37,6 +37,7 @@ namespace Android.App
 			Current = this;
 			Android.Hardware.Camera.Reset();
 			Window = new Android.Views.Window(this);
+			Window.DecorView.Layout(0, 0, Resources.DisplayMetrics.WidthPixels, Resources.DisplayMetrics.HeightPixels);
 			LayoutInflater = new Android.Views.LayoutInflater(this);
 		}
 

@@ -348,6 +348,7 @@ namespace Xamarin.Forms.Platform.Android
 	public static class PlatformHost
 	{
 		static readonly ConditionalWeakTable<Element, IVisualElementRenderer> renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
+		static readonly List<IVisualElementRenderer> attached = new List<IVisualElementRenderer>();
 		static readonly object subscriber = new object();
 		static Application application;
 		static global::Android.App.Activity activity;
@@ -419,6 +420,36 @@ namespace Xamarin.Forms.Platform.Android
 				((IPageController)page).SendAppearing();
 			}
 			CreateRenderers(page);
+			DetachGone(main);
+		}
+
+		/// <summary>Renderers whose page left the app are detached from the window.</summary>
+		static void DetachGone(Page main)
+		{
+			var pages = new HashSet<Element>();
+			void Add(Page p)
+			{
+				if (p == null || !pages.Add(p))
+					return;
+				if (p is NavigationPage nav)
+					foreach (var child in nav.Navigation.NavigationStack)
+						Add(child);
+				if (p is MultiPage<Page> multi)
+					foreach (var child in multi.Children)
+						Add(child);
+			}
+			Add(main);
+			foreach (var renderer in attached.ToList())
+			{
+				Element e = renderer.Element;
+				while (e != null && !(e is Page))
+					e = e.Parent;
+				if (e == null || !pages.Contains(e))
+				{
+					attached.Remove(renderer);
+					renderer.View.OnDetachedFromWindow();
+				}
+			}
 		}
 
 		static void CreateRenderers(Element element)
@@ -431,6 +462,7 @@ namespace Xamarin.Forms.Platform.Android
 					var ctor = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Context) }, null);
 					var renderer = (IVisualElementRenderer)(ctor != null ? ctor.Invoke(new object[] { activity }) : Activator.CreateInstance(type, true));
 					renderers.Add(element, renderer);
+					attached.Add(renderer);
 					visual.IsPlatformEnabled = true;
 					renderer.SetElement(visual);
 					var metrics = activity.Resources.DisplayMetrics;

@@ -114,6 +114,11 @@ namespace Android.Views
 		{
 		}
 
+		/// <summary>The view leaves the window, as when its page is gone.</summary>
+		public virtual void OnDetachedFromWindow()
+		{
+		}
+
 		public void Invalidate()
 		{
 			if (Width <= 0 || Height <= 0)
@@ -185,6 +190,12 @@ namespace Android.Views
 
 		public IReadOnlyList<View> Children => children;
 
+		public override void OnDetachedFromWindow()
+		{
+			foreach (var child in children.ToList())
+				child.OnDetachedFromWindow();
+		}
+
 		public void AddView(View child)
 		{
 			children.Add(child);
@@ -240,6 +251,13 @@ namespace Android.Views
 					listener?.OnSurfaceTextureAvailable(SurfaceTexture, BitmapWidth, BitmapHeight);
 				});
 			}
+		}
+
+		public override void OnDetachedFromWindow()
+		{
+			if (SurfaceTexture != null)
+				listener?.OnSurfaceTextureDestroyed(SurfaceTexture);
+			SurfaceTexture = null;
 		}
 
 		int BitmapWidth => Width > 0 ? Width : (LayoutParameters?.Width ?? 1080);

@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Android.Runtime;
 using JalreRex.Device;
 using SkiaSharp;
+using Xamarin.Forms;
 
 namespace JalreRex.Tests
 {
@@ -13,14 +17,67 @@ namespace JalreRex.Tests
 		public const string DataRoot = "/data/data/com.torretor.lolphotobooth";
 		public const string Storage = "/storage/emulated/0";
 
+		static Dictionary<System.Reflection.FieldInfo, object> fresh;
+
+		/// <summary>
+		/// A new start of the app: the app's static state as a new process has it, and nothing
+		/// kept on the phone.
+		/// </summary>
 		public static Phone Start(string server)
 		{
+			var fields = typeof(JalreRex.Model.JalreRexApp).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+			if (fresh == null)
+				fresh = fields.ToDictionary(f => f, f => f.GetValue(null));
+			foreach (var field in fresh)
+				field.Key.SetValue(null, field.Value);
+			Xamarin.Facebook.AccessToken.CurrentAccessToken = null;
+			Xamarin.Auth.AccountStore.Clear();
+			JalreRex.Droid.TwitterManager.Instance = null;
+			JalreRex.Model.JalreRexApp.TwitterContext = null;
 			foreach (var dir in new[] { DataRoot, Storage })
 				if (Directory.Exists(dir))
 					Directory.Delete(dir, true);
 			var phone = new Phone();
 			phone.Start(server);
 			return phone;
+		}
+
+		/// <summary>The elements of type T on the page that shows, in tree order.</summary>
+		public static List<T> Find<T>(Phone phone) where T : Element
+		{
+			return UiThread.Invoke(() => Tree(phone.ShownPage).OfType<T>().ToList());
+		}
+
+		static IEnumerable<Element> Tree(Element element)
+		{
+			yield return element;
+			foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+				foreach (var e in Tree(child))
+					yield return e;
+		}
+
+		/// <summary>The number of the item whose line on the screen holds the text.</summary>
+		public static int Item(Phone phone, string text)
+		{
+			var line = phone.Screen().Split('\n').First(l => l.StartsWith("[") && l.Contains(text));
+			return int.Parse(line.Substring(1, line.IndexOf(']') - 1));
+		}
+
+		/// <summary>A QR code picture of the text, as the camera would see it.</summary>
+		public static string QrPicture(string path, string text)
+		{
+			var matrix = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 400, 400);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			using (var bmp = new SKBitmap(matrix.Width, matrix.Height))
+			{
+				for (int y = 0; y < matrix.Height; y++)
+					for (int x = 0; x < matrix.Width; x++)
+						bmp.SetPixel(x, y, matrix[x, y] ? SKColors.Black : SKColors.White);
+				using (var data = SKImage.FromBitmap(bmp).Encode(SKEncodedImageFormat.Png, 100))
+				using (var stream = File.Create(path))
+					data.SaveTo(stream);
+			}
+			return path;
 		}
 
 		/// <summary>A picture of one colour, or two: top half and bottom half.</summary>

@@ -344,18 +344,6 @@ namespace JalreRex.Model
                 }
             }
 
-            foreach (var templateFile in JalreRexApp.TemplatePath)
-            {
-                Image image = new Image { Source = ImageSource.FromFile(templateFile) };
-                image.HorizontalOptions = LayoutOptions.FillAndExpand;
-                image.VerticalOptions = LayoutOptions.FillAndExpand;
-                // Negative margin pushes the frame a few pixels past the edges, because the final
-                // picture otherwise shows a 1-3 pixel gap.
-                image.Margin = -3; //FINAL PIC ABOUT 1-3 PIXEL WIDE
-
-                JalreRexApp.TemplateImages.Add(image);
-            }
-
             JalreRex.Views.HomePage.Instance.IsBusy = false;
 
             JalreRexApp.Template = projectsTemplate.Template;
@@ -396,6 +384,18 @@ namespace JalreRex.Model
                     JalreRexApp.ShowMessage("Template not uploaded!", "No Template", true);
                     return false;
                 }
+            }
+
+            foreach (var templateFile in JalreRexApp.TemplatePath)
+            {
+                Image image = new Image { Source = ImageSource.FromFile(templateFile) };
+                image.HorizontalOptions = LayoutOptions.FillAndExpand;
+                image.VerticalOptions = LayoutOptions.FillAndExpand;
+                // Negative margin pushes the frame a few pixels past the edges, because the final
+                // picture otherwise shows a 1-3 pixel gap.
+                image.Margin = -3; //FINAL PIC ABOUT 1-3 PIXEL WIDE
+
+                JalreRexApp.TemplateImages.Add(image);
             }
 
             return true;

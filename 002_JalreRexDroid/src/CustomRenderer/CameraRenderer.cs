@@ -152,7 +152,7 @@ namespace JalreRex.Droid.CustomRenderer
             if (y > y2)
             {
                 // fit to height instead...
-                x = (y1 * x2) / y2;
+                x = (x1 * y2) / y1;
                 y = y2;
             }
 

@@ -54,6 +54,8 @@ namespace JalreRex.Droid.DependencyServices
 
         public void StopCamera()
         {
+            if (CameraRenderer1.Instance != null)
+                CameraRenderer1.Instance.StopCamera();
         }
 
         public void TryToFocus()

@@ -1,0 +1,135 @@
+using System.IO;
+using System.Linq;
+using Android.Hardware;
+using Android.Runtime;
+using JalreRex.Droid.CustomRenderer;
+using JalreRex.Model;
+using JalreRex.Shared;
+using Xamarin.Forms;
+using Xunit;
+
+namespace JalreRex.Tests
+{
+	public class CameraTests
+	{
+		static JalreRex.Device.Phone OpenCamera(EventServer server, params string[] templates)
+		{
+			server.AddEvent("fest", "techfest", templates.Length > 0 ? templates : new[] { "a.png" });
+			var phone = AppRun.Start(server.Host);
+			phone.Type(2, "techfest");
+			Assert.True(phone.WaitFor("<CaptureNormal>"));
+			return phone;
+		}
+
+		[Fact]
+		public void TimerModeCountsDownThenCaptures()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = OpenCamera(server);
+				phone.Tap(AppRun.Item(phone, "<Bars>"));
+				phone.Tap(AppRun.Item(phone, "Timer"));
+				phone.Tap(AppRun.Item(phone, "<CaptureNormalTimer>"));
+				Assert.Contains("\n3\n", phone.Screen());
+				Assert.True(phone.WaitFor("\n2\n", 3000));
+				Assert.True(phone.WaitFor("\n1\n", 3000));
+				Assert.True(phone.WaitFor("== ImageEditor ==", 5000));
+			}
+		}
+
+		[Fact]
+		public void SwitchingCameraAndTheFlash()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = OpenCamera(server);
+				Assert.Equal(CameraFacing.Front, Camera.Opened.Facing);
+				phone.Tap(AppRun.Item(phone, "<Flashlight>"));
+				Assert.Contains("toast: Flash not available for current camera", phone.Events);
+
+				phone.Tap(AppRun.Item(phone, "<Camera>"));
+				Assert.Equal(CameraFacing.Back, Camera.Opened.Facing);
+				phone.Tap(AppRun.Item(phone, "<Flashlight>"));
+				Assert.Equal("torch", Camera.Opened.GetParameters().FlashMode);
+				phone.Tap(AppRun.Item(phone, "<Flashlight>"));
+				Assert.Equal("off", Camera.Opened.GetParameters().FlashMode);
+			}
+		}
+
+		[Fact]
+		public void SwipingCyclesTheTemplates()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = OpenCamera(server, "a.png", "b.png", "c.png");
+				Assert.EndsWith("c.png", JalreRexApp.SelectedTemplate);
+				phone.Swipe(SwipeDirection.Left);
+				Assert.EndsWith("a.png", JalreRexApp.SelectedTemplate);
+				phone.Swipe(SwipeDirection.Right);
+				phone.Swipe(SwipeDirection.Right);
+				Assert.EndsWith("b.png", JalreRexApp.SelectedTemplate);
+			}
+		}
+
+		[Fact]
+		public void BackAndTheHardwareBackReturnHome()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = OpenCamera(server);
+				phone.Tap(AppRun.Item(phone, "<Back>"));
+				Assert.Contains("== HomePage ==", phone.Screen());
+
+				phone.Tap(AppRun.Item(phone, "Are you attending Event fest?"));
+				Assert.True(phone.WaitFor("<CaptureNormal>"));
+				phone.Back();
+				Assert.Contains("== HomePage ==", phone.Screen());
+				Assert.Null(Camera.Opened);
+			}
+		}
+
+		[Fact]
+		public void ThePreviewFitsTheFrameProportions()
+		{
+			using (var server = new EventServer())
+			{
+				OpenCamera(server);
+				var fit = typeof(CameraRenderer1).GetMethod("CalculateLayoutProportional", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				var wide = (Android.Util.Size)fit.Invoke(CameraRenderer1.Instance, new object[] { 1200, 1800, 1080, 1700 });
+				Assert.Equal((1080, 1620), (wide.Width, wide.Height));
+				var tall = (Android.Util.Size)fit.Invoke(CameraRenderer1.Instance, new object[] { 1200, 1800, 1080, 1500 });
+				Assert.Equal((1000, 1500), (tall.Width, tall.Height));
+			}
+		}
+
+		[Fact]
+		public void AGalleryPictureIsCroppedThenEdited()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = OpenCamera(server);
+				phone.Tap(AppRun.Item(phone, "<Picture_o>"));
+				Assert.Contains(phone.Events, e => e.StartsWith("activity: android.intent.action.CHOOSER") && e.Contains("GET_CONTENT"));
+				phone.Pick(null);
+				Assert.Contains("<CaptureNormal>", phone.Screen());
+
+				phone.Tap(AppRun.Item(phone, "<Picture_o>"));
+				phone.Pick(AppRun.Picture(Path.Combine(AppRun.Storage, "Pictures", "beach.jpg"), 3000, 2000, SKColor(0), SKColor(0), SkiaSharp.SKEncodedImageFormat.Jpeg));
+				Assert.True(phone.WaitFor("<Rotate>"));
+				var picture = AppRun.Find<PinchToZoomContainer>(phone).Single().Content;
+				phone.Tap(AppRun.Item(phone, "<Rotate>"));
+				Assert.Equal(45, picture.Rotation);
+				phone.Tap(AppRun.Item(phone, "<Arrow_Alt>"));
+				Assert.True(picture.Scale > 1);
+				phone.Tap(AppRun.Item(phone, "<Arrow_Alt>"));
+				Assert.Equal(1, picture.Scale);
+				Assert.Equal(0, picture.Rotation);
+
+				phone.Tap(AppRun.Item(phone, "<Next>"));
+				Assert.True(phone.WaitFor("== ImageEditor =="));
+			}
+		}
+
+		static SkiaSharp.SKColor SKColor(int unused) => SkiaSharp.SKColors.Green;
+	}
+}
