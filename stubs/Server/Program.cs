@@ -22,7 +22,7 @@ app.MapGet("/api/jalrerex/init", () => Results.Text(File.ReadAllText(store.Path(
 app.MapPost("/api/jalrerex/hashtag", async (HttpRequest req) =>
 {
 	var tag = (await Body(req))?["Tags"]?.GetValue<string>()?.Trim().TrimStart('#').ToLower() ?? "";
-	var found = store.Events().Where(e => Tags(e).Contains(tag)).Select(e => Project(req, e)).ToList();
+	var found = store.Events().Where(e => Tags(e.Value).Contains(tag)).Select(e => Project(req, e.Key, e.Value)).ToList();
 	return Results.Json(found);
 });
 
@@ -38,7 +38,7 @@ app.MapGet("/events/{id}/jalrerex", (string id, string savelog, string qrdata) =
 
 app.MapGet("/uploads/projects/{id}/{**file}", (string id, string file) =>
 {
-	var path = store.SafePath(id, file) is string p && File.Exists(p) ? p : store.SafePath("uploads", id, file);
+	var path = store.SafePath(store.Folder(id), file) is string p && File.Exists(p) ? p : store.SafePath("uploads", id, file);
 	return path != null && File.Exists(path) ? Results.File(path, Mime(path)) : Error(404, "File not found");
 });
 
@@ -66,7 +66,7 @@ app.MapPost("/api/jalrerex/generate_finalfiles", async (HttpRequest req, string 
 		return Error(404, "Uploaded image not found");
 	var main = Path.Combine(Path.GetDirectoryName(clean), fileName.Replace("_[CLEAN]", "_main"));
 	var template = skipapplytemplate == "true" ? null : Templates(ev).LastOrDefault();
-	Compose(clean, template == null ? null : store.SafePath(id, template), main);
+	Compose(clean, template == null ? null : store.SafePath(store.Folder(id), template), main);
 	store.Append("sets.json", new JsonObject
 	{
 		["IdProject"] = id, ["Code"] = (string)param["IdQr"], ["Caption"] = (string)param["Caption"],
@@ -214,9 +214,9 @@ static List<string> Templates(JsonNode ev) => Split((string)ev["TemplateFile"]);
 
 static List<string> Tags(JsonNode ev) => Split((string)ev["Project"]?["Tags"]).Select(t => t.TrimStart('#').ToLower()).ToList();
 
-static object Project(HttpRequest req, JsonNode ev) => new
+static object Project(HttpRequest req, string folder, JsonNode ev) => new
 {
-	Url = $"http://{req.Host}/events/{ev["Project"]?["IdProject"]}",
+	Url = $"http://{req.Host}/events/{folder}",
 	Title = (string)ev["Title"] ?? (string)ev["Project"]?["Name"],
 	Description = (string)ev["Description"],
 	Date = (DateTime?)ev["Date"] ?? DateTime.UtcNow.Date,
@@ -264,11 +264,17 @@ class Store
 		return full.StartsWith(root + System.IO.Path.DirectorySeparatorChar) ? full : null;
 	}
 
-	public IEnumerable<JsonNode> Events() => Directory.GetDirectories(root)
-		.Select(d => System.IO.Path.Combine(d, "event.json")).Where(File.Exists)
-		.Select(f => JsonNode.Parse(File.ReadAllText(f)));
+	/// <summary>The events by folder name.</summary>
+	public IEnumerable<KeyValuePair<string, JsonNode>> Events() => Directory.GetDirectories(root)
+		.Where(d => File.Exists(System.IO.Path.Combine(d, "event.json")))
+		.Select(d => new KeyValuePair<string, JsonNode>(System.IO.Path.GetFileName(d), JsonNode.Parse(File.ReadAllText(System.IO.Path.Combine(d, "event.json")))));
 
-	public JsonNode Event(string id) => Events().FirstOrDefault(e => (string)e["Project"]?["IdProject"] == id);
+	/// <summary>The folder of the event whose IdProject is id, else id.</summary>
+	public string Folder(string id) => Events().Where(e => (string)e.Value["Project"]?["IdProject"] == id).Select(e => e.Key).FirstOrDefault() ?? id;
+
+	/// <summary>The event whose folder, or else whose IdProject, is id.</summary>
+	public JsonNode Event(string id) => (SafePath(id, "event.json") is string f && File.Exists(f) ? JsonNode.Parse(File.ReadAllText(f)) : null)
+		?? Events().Select(e => e.Value).FirstOrDefault(e => (string)e["Project"]?["IdProject"] == id);
 
 	public JsonObject Set(string id, string code) => List("sets.json").FirstOrDefault(s => (string)s["IdProject"] == id && string.Equals((string)s["Code"], code, StringComparison.OrdinalIgnoreCase)) as JsonObject;
 

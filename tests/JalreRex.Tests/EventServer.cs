@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -64,18 +65,26 @@ namespace JalreRex.Tests
 		}
 
 		/// <summary>Writes an event folder: its event.json and blank template and sticker files.</summary>
-		public void AddEvent(string id, string tag, string[] templates, string[] stickers = null, bool requireLogin = false)
+		public void AddEvent(string id, string tag, string[] templates, string[] stickers = null, bool requireLogin = false, string idProject = null)
 		{
 			var dir = Path.Combine(Data, id);
 			Directory.CreateDirectory(dir);
-			foreach (var file in templates)
+			foreach (var file in templates.Where(f => f == Path.GetFileName(f)))
 				AppRun.Picture(Path.Combine(dir, file), 12, 18, SkiaSharp.SKColors.Red, SkiaSharp.SKColors.Transparent);
 			foreach (var file in stickers ?? new string[0])
 				AppRun.Picture(Path.Combine(dir, file), 4, 4, SkiaSharp.SKColors.Yellow, SkiaSharp.SKColors.Yellow);
 			File.WriteAllText(Path.Combine(dir, "event.json"), "{\"Id\":1,\"TemplateFile\":\"" + string.Join(",", templates) + "\",\"StickerFiles\":\"" + string.Join(",", stickers ?? new string[0]) +
 				"\",\"IsPrint\":true,\"CaptureMode\":\"NORMAL\",\"RequireLogin\":" + (requireLogin ? "true" : "false") +
-				",\"Project\":{\"IdProject\":\"" + id + "\",\"Name\":\"Event " + id + "\",\"Tags\":\"#" + tag + "\",\"LastUpdateDate\":\"2026-01-01T00:00:00Z\"},\"Template\":{\"Name\":\"Classic\"}," +
+				",\"Project\":{\"IdProject\":\"" + (idProject ?? id) + "\",\"Name\":\"Event " + id + "\",\"Tags\":\"#" + tag + "\",\"LastUpdateDate\":\"2026-01-01T00:00:00Z\"},\"Template\":{\"Name\":\"Classic\"}," +
 				"\"Title\":\"Event " + id + "\",\"Description\":\"about " + id + "\",\"Date\":\"2026-01-01T00:00:00Z\",\"EndDate\":\"2099-01-01T00:00:00Z\"}");
+		}
+
+		/// <summary>Registers a user through the server's own route.</summary>
+		public void AddUser(string email, string password, string firstName)
+		{
+			var body = "{\"AspNetUser\":{\"Email\":\"" + email + "\"},\"AspNetUserProfile\":{\"FirstName\":\"" + firstName + "\",\"LastName\":\"Tester\"},\"Password\":\"" + password + "\"}";
+			using (var client = new HttpClient())
+				client.PostAsync("http://" + Host + "/api/account/register", new StringContent(body, System.Text.Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
 		}
 
 		public string Host { get; private set; }
