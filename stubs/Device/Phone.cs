@@ -148,7 +148,8 @@ namespace JalreRex.Device
 			if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
 			{
 				var text = string.Join(" ", Texts(view));
-				Number(sb, found, view, string.IsNullOrWhiteSpace(text) ? view.GetType().Name : text);
+				var file = ((view as Image)?.Source as FileImageSource)?.File;
+				Number(sb, found, view, !string.IsNullOrWhiteSpace(text) ? text : file != null ? "image " + System.IO.Path.GetFileName(file) : view.GetType().Name);
 				return;
 			}
 			if (element is Label label && !string.IsNullOrWhiteSpace(label.Text))

@@ -65,7 +65,7 @@ namespace JalreRex.Tests
 		}
 
 		/// <summary>Writes an event folder: its event.json and blank template and sticker files.</summary>
-		public void AddEvent(string id, string tag, string[] templates, string[] stickers = null, bool requireLogin = false, string idProject = null)
+		public void AddEvent(string id, string tag, string[] templates, string[] stickers = null, bool requireLogin = false, string idProject = null, string template = "Classic", bool isPrivate = false)
 		{
 			var dir = Path.Combine(Data, id);
 			Directory.CreateDirectory(dir);
@@ -75,7 +75,7 @@ namespace JalreRex.Tests
 				AppRun.Picture(Path.Combine(dir, file), 4, 4, SkiaSharp.SKColors.Yellow, SkiaSharp.SKColors.Yellow);
 			File.WriteAllText(Path.Combine(dir, "event.json"), "{\"Id\":1,\"TemplateFile\":\"" + string.Join(",", templates) + "\",\"StickerFiles\":\"" + string.Join(",", stickers ?? new string[0]) +
 				"\",\"IsPrint\":true,\"CaptureMode\":\"NORMAL\",\"RequireLogin\":" + (requireLogin ? "true" : "false") +
-				",\"Project\":{\"IdProject\":\"" + (idProject ?? id) + "\",\"Name\":\"Event " + id + "\",\"Tags\":\"#" + tag + "\",\"LastUpdateDate\":\"2026-01-01T00:00:00Z\"},\"Template\":{\"Name\":\"Classic\"}," +
+				",\"Project\":{\"IdProject\":\"" + (idProject ?? id) + "\",\"Name\":\"Event " + id + "\",\"Tags\":\"#" + tag + "\",\"IsPrivate\":" + (isPrivate ? "true" : "false") + ",\"LastUpdateDate\":\"2026-01-01T00:00:00Z\"},\"Template\":{\"Name\":\"" + template + "\"}," +
 				"\"Title\":\"Event " + id + "\",\"Description\":\"about " + id + "\",\"Date\":\"2026-01-01T00:00:00Z\",\"EndDate\":\"2099-01-01T00:00:00Z\"}");
 		}
 
