@@ -1,0 +1,119 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using JalreRex.Model;
+using Xunit;
+
+namespace JalreRex.Tests
+{
+	public class SaveTests
+	{
+		static JalreRex.Device.Phone PrintPage(EventServer server, bool isPrivate = false)
+		{
+			server.AddEvent("fest", "techfest", new[] { "a.png" }, template: "JalreRex", isPrivate: isPrivate);
+			var phone = AppRun.Start(server.Host);
+			phone.Type(2, "techfest");
+			Assert.True(phone.WaitFor("<CaptureNormal>"));
+			phone.Tap(AppRun.Item(phone, "<CaptureNormal>"));
+			Assert.True(phone.WaitFor("<Next>"));
+			phone.Tap(AppRun.Item(phone, "<Next>"));
+			Assert.True(phone.WaitFor("== SHARE YOUR IMAGE =="));
+			return phone;
+		}
+
+		static int SwitchAfter(JalreRex.Device.Phone phone, string label)
+		{
+			var lines = phone.Screen().Split('\n').ToList();
+			var at = lines.IndexOf(label);
+			var line = lines.Skip(at).First(l => l.Contains("] switch"));
+			return int.Parse(line.Substring(1, line.IndexOf(']') - 1));
+		}
+
+		[Fact]
+		public void SavingUploadsSharesMailsAndOpensThePhotoPage()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = PrintPage(server);
+				Assert.Contains("editor <> #techfest", phone.Screen());
+				phone.Toggle(SwitchAfter(phone, "Facebook"));
+				phone.Toggle(SwitchAfter(phone, "Twitter"));
+				Assert.Contains("SAVE & SHARE", phone.Screen());
+				phone.Type(AppRun.Item(phone, "e.g. test@test.com"), "Guest@Example.com");
+				phone.Tap(AppRun.Item(phone, "SAVE & SHARE"));
+				Assert.True(phone.WaitFor("== YOUR PHOTOS =="));
+				Assert.True(phone.WaitFor("] <Email> Email All"));
+
+				var main = Directory.GetFiles(PATH.FINAL, "*_main.JPG").Single();
+				var code = Regex.Match(Path.GetFileName(main), @"^JalreRex_\d{12}_(EV" + System.DateTime.UtcNow.ToString("yyMMdd") + @"\d{4})_main\.JPG$").Groups[1].Value;
+				Assert.NotEmpty(code);
+				Assert.True(File.Exists(main.Replace("_main", "_[CLEAN]")));
+				Assert.Equal(code, JalreRexApp.GetSavedHistory().Result.Single().IdQr);
+				Assert.True(File.Exists(Path.Combine(server.Data, "uploads", "fest", "JalreRex", Path.GetFileName(main))));
+				var logs = File.ReadAllText(Path.Combine(server.Data, "logs.json"));
+				Assert.Contains("SHARE_VIA_FB", logs);
+				Assert.Contains("SHARE_VIA_TWITTER", logs);
+				Assert.True(phone.WaitFor("share: facebook " + Path.GetFileName(main)));
+				Assert.True(phone.WaitFor("toast: Image shared to twitter"));
+				Assert.True(File.Exists(Path.Combine(Xamarin.Facebook.ShareApi.Folder, "facebook_" + Path.GetFileName(main))));
+				Assert.Contains("To: guest@example.com", File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "outbox")).Single()));
+			}
+		}
+
+		[Fact]
+		public void AnInvalidMailSavesNothingAndPrivateShowsOnlyForPublicEvents()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = PrintPage(server);
+				Assert.Contains("PRIVATE", phone.Screen());
+				phone.Type(AppRun.Item(phone, "e.g. test@test.com"), "not-a-mail");
+				phone.Tap(AppRun.Item(phone, "SAVE IMAGE"));
+				Assert.True(phone.WaitFor("alert: Oops! | Please type valid email address!"));
+				phone.Answer("OK");
+				Assert.False(Directory.Exists(PATH.FINAL));
+				Assert.Empty(JalreRexApp.GetSavedHistory().Result);
+			}
+			using (var server = new EventServer())
+			{
+				var phone = PrintPage(server, isPrivate: true);
+				Assert.DoesNotContain("PRIVATE", phone.Screen());
+			}
+		}
+
+		[Fact]
+		public void SaveAndSnapAgainEndsOnAFreshCamera()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = PrintPage(server);
+				phone.Tap(AppRun.Item(phone, "SAVE AND SNAP AGAIN"));
+				Assert.True(phone.WaitFor("<CaptureNormal>"));
+				Assert.Single(Directory.GetFiles(PATH.FINAL, "*_main.JPG"));
+				Assert.Equal(2, JalreRexApp.Navigation.NavigationStack.Count);
+			}
+		}
+
+		[Fact]
+		public void AFailedUploadKeepsThePageAndTheNextPressUploadsWithoutASecondHistoryItem()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = PrintPage(server);
+				var blocker = Path.Combine(server.Data, "uploads", "fest");
+				Directory.CreateDirectory(Path.GetDirectoryName(blocker));
+				File.WriteAllText(blocker, "not a folder");
+				phone.Tap(AppRun.Item(phone, "SAVE IMAGE"));
+				Assert.True(phone.WaitFor("alert: Failed! | Sorry, your image was failed to upload. Please try again!"));
+				phone.Answer("OK");
+				Assert.Contains("== SHARE YOUR IMAGE ==", phone.Screen());
+
+				File.Delete(blocker);
+				phone.Tap(AppRun.Item(phone, "SAVE IMAGE"));
+				Assert.True(phone.WaitFor("== YOUR PHOTOS =="));
+				Assert.Single(JalreRexApp.GetSavedHistory().Result);
+				Assert.True(File.Exists(Path.Combine(server.Data, "sets.json")));
+			}
+		}
+	}
+}
