@@ -56,10 +56,11 @@ namespace JalreRex.Tests
 					yield return e;
 		}
 
-		/// <summary>The number of the item whose line on the screen holds the text.</summary>
+		/// <summary>The number of the item whose line on the screen ends with the text, else holds it.</summary>
 		public static int Item(Phone phone, string text)
 		{
-			var line = phone.Screen().Split('\n').First(l => l.StartsWith("[") && l.Contains(text));
+			var lines = phone.Screen().Split('\n').Where(l => l.StartsWith("[")).ToList();
+			var line = lines.FirstOrDefault(l => l.EndsWith(text)) ?? lines.First(l => l.Contains(text));
 			return int.Parse(line.Substring(1, line.IndexOf(']') - 1));
 		}
 

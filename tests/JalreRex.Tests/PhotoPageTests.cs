@@ -1,0 +1,104 @@
+using System.IO;
+using System.Linq;
+using JalreRex.Model;
+using JalreRex.Shared;
+using Xunit;
+
+namespace JalreRex.Tests
+{
+	public class PhotoPageTests
+	{
+		static JalreRex.Device.Phone Saved(EventServer server)
+		{
+			var phone = EditorTests.Capture(server);
+			phone.Tap(AppRun.Item(phone, "<Next>"));
+			Assert.True(phone.WaitFor("== SHARE YOUR IMAGE =="));
+			phone.Tap(AppRun.Item(phone, "SAVE IMAGE"));
+			Assert.True(phone.WaitFor("] <Email> Email All"));
+			return phone;
+		}
+
+		[Fact]
+		public void ThePhotoSetDownloadsSharesPrintsAndMails()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = Saved(server);
+				Assert.EndsWith("_main.JPG", ((Xamarin.Forms.UriImageSource)AppRun.Find<Xamarin.Forms.Image>(phone).Last(i => i.Source is Xamarin.Forms.UriImageSource).Source).Uri.ToString());
+				Directory.Delete(PATH.FINAL, true);
+
+				phone.Tap(AppRun.Item(phone, "<Save> Download"));
+				Assert.True(phone.WaitFor("toast: Image has been saved to your gallery"));
+				Assert.Single(Directory.GetFiles(PATH.FINAL));
+
+				phone.Tap(AppRun.Item(phone, "Download all"));
+				Assert.Equal(2, Directory.GetFiles(PATH.FINAL).Length);
+
+				phone.Tap(AppRun.Item(phone, "<Share> Share"));
+				Assert.Contains(phone.Events, e => e.Contains("action.SEND type=image/* stream=content://com.example.jalrerex.provider" + PATH.FINAL));
+
+				phone.Tap(AppRun.Item(phone, "<Print> Print"));
+				Assert.True(phone.WaitFor("Please take your photo at print station"));
+				phone.Answer("OK");
+				Assert.Contains("_[CLEAN].JPG", File.ReadAllText(Path.Combine(server.Data, "printqueue.json")));
+
+				File.Delete(Path.Combine(server.Data, "sets.json"));
+				phone.Tap(AppRun.Item(phone, "<Print> Print"));
+				Assert.True(phone.WaitFor("alert: Sorry! | The image can't be found for printing"));
+				phone.Answer("OK");
+			}
+		}
+
+		[Fact]
+		public void EmailAllNeedsAnAddressAndSendsTheSet()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = Saved(server);
+				phone.Tap(AppRun.Item(phone, "Email All"));
+				phone.Tap(AppRun.Item(phone, "SEND"));
+				Assert.True(phone.WaitFor("alert: Sorry! | Please type email address!"));
+				phone.Answer("OK");
+
+				phone.Type(AppRun.Item(phone, "entry <e.g. test@test.com>"), "friend@example.com");
+				phone.Tap(AppRun.Item(phone, "SEND"));
+				Assert.True(phone.WaitFor("toast: Email sent successfully!"));
+				var mail = File.ReadAllText(Directory.GetFiles(Path.Combine(server.Data, "outbox")).Single());
+				Assert.Contains("To: friend@example.com", mail);
+				Assert.Contains("_main.JPG", mail);
+			}
+		}
+
+		[Fact]
+		public void MorePhotosHomeAndSnapAgain()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = Saved(server);
+				phone.Tap(AppRun.Item(phone, "More Photos at Event fest >>"));
+				Assert.Contains("uri: http://" + server.Host + "/fest", phone.Events);
+
+				phone.Tap(AppRun.Item(phone, "Snap Again"));
+				Assert.True(phone.WaitFor("<CaptureNormal>"));
+				phone.Tap(AppRun.Item(phone, "<CaptureNormal>"));
+				phone.Tap(AppRun.Item(phone, "<Next>"));
+				Assert.True(phone.WaitFor("SAVE IMAGE"));
+				phone.Tap(AppRun.Item(phone, "SAVE IMAGE"));
+				Assert.True(phone.WaitFor("] <Home> Home"));
+				phone.Tap(AppRun.Item(phone, "] <Home> Home"));
+				Assert.Contains("== HomePage ==", phone.Screen());
+			}
+		}
+
+		[Fact]
+		public void AnUnknownCodeIsNotAvailableYet()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = AppRun.Start(server.Host);
+				Android.Runtime.UiThread.Invoke(() => JalreRexApp.OpenPhotoPage("fest", "XX0000000000"));
+				Assert.True(phone.WaitFor("Your image is not available yet"));
+			}
+		}
+	}
+}
