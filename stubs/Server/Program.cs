@@ -118,7 +118,10 @@ app.MapPost("/api/jalrerex/history", async (HttpRequest req) =>
 {
 	if (store.User(req) is not JsonObject user)
 		return Error(401, "Authorization has been denied for this request.");
-	foreach (var item in JsonNode.Parse(await new StreamReader(req.Body).ReadToEndAsync()).AsArray().Select(i => i.DeepClone()))
+	var items = JsonNode.Parse(await new StreamReader(req.Body).ReadToEndAsync()).AsArray().Select(i => i.DeepClone()).ToList();
+	if (items.Any(i => string.IsNullOrEmpty((string)i["IdQr"])))
+		return Error(400, "Every history item needs its IdQr.");
+	foreach (var item in items)
 	{
 		item["IdUser"] = (string)user["Id"];
 		store.Append("history.json", item);

@@ -42,6 +42,13 @@ namespace JalreRex.Tests
 			return phone;
 		}
 
+		/// <summary>JalreRexApp.IsLoggedIn, as the app asks it.</summary>
+		public static bool IsLoggedIn()
+		{
+			var ask = typeof(JalreRex.Model.JalreRexApp).GetMethod("IsLoggedIn", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			return UiThread.Invoke(() => (System.Threading.Tasks.Task<bool>)ask.Invoke(null, null)).GetAwaiter().GetResult();
+		}
+
 		/// <summary>The elements of type T on the page that shows, in tree order.</summary>
 		public static List<T> Find<T>(Phone phone) where T : Element
 		{

@@ -51,6 +51,8 @@ namespace JalreRex.Tests
 			using (var client = new HttpClient())
 				for (int i = 0; i < 200; i++)
 				{
+					if (process.HasExited)
+						break;
 					try
 					{
 						if (client.GetAsync("http://" + Host + "/api/jalrerex/init").Result.IsSuccessStatusCode)

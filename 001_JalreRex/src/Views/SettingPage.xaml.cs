@@ -279,9 +279,9 @@ namespace JalreRex.Views
 
 		async void timerFindServerCallback()
 		{
+            string addresstocheck = IpAddressPrefix + "." + counter.ToString();
 			Task.Run(async () =>
 			{
-                string addresstocheck = IpAddressPrefix + "." + counter.ToString();
                 Device.BeginInvokeOnMainThread(() => {
                     lbIpAddress.Text = addresstocheck;
                 });
