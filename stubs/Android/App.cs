@@ -28,6 +28,35 @@ namespace Android.App
 		public static Context Context => Activity.Current;
 	}
 
+	public class Notification : Java.Lang.Object
+	{
+		public string Title { get; private set; }
+		public string Text { get; private set; }
+
+		public class Builder
+		{
+			readonly Notification notification = new Notification();
+
+			public Builder(Context context)
+			{
+			}
+
+			public Builder SetContentTitle(string title) { notification.Title = title; return this; }
+			public Builder SetContentText(string text) { notification.Text = text; return this; }
+			public Builder SetAutoCancel(bool autoCancel) => this;
+			public Notification Build() => notification;
+		}
+	}
+
+	/// <summary>Notifications show on the device screen.</summary>
+	public class NotificationManager : Java.Lang.Object
+	{
+		public void Notify(int id, Notification notification)
+		{
+			Android.Runtime.DeviceEvents.Show("notification", notification.Title + " | " + notification.Text);
+		}
+	}
+
 	public class Activity : Context
 	{
 		public static Activity Current { get; private set; }

@@ -13,7 +13,9 @@ namespace Android.Content
 	public class Context : Java.Lang.Object
 	{
 		public const string ClipboardService = "clipboard";
+		public const string NotificationService = "notification";
 		static readonly ClipboardManager clipboard = new ClipboardManager();
+		static readonly Android.App.NotificationManager notifications = new Android.App.NotificationManager();
 
 		public virtual Context ApplicationContext => this;
 		public string PackageName => PM.PackageManager.Manifest.Attribute("package")?.Value;
@@ -23,7 +25,7 @@ namespace Android.Content
 
 		public object GetSystemService(string name)
 		{
-			return name == ClipboardService ? clipboard : null;
+			return name == ClipboardService ? clipboard : name == NotificationService ? notifications : (object)null;
 		}
 
 		public virtual void StartActivity(Intent intent)

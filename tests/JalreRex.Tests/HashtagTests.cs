@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using JalreRex.Model;
 using Xunit;
 
@@ -13,8 +14,10 @@ namespace JalreRex.Tests
 			{
 				server.AddEvent("fest", "techfest", new[] { "a.png", "b.png" }, new[] { "star.png" });
 				var phone = AppRun.Start(server.Host);
-				phone.Type(2, "techfest");
+				Android.Runtime.UiThread.Invoke(() => AppRun.Find<Xamarin.Forms.Entry>(phone).Single().Text = "techfest");
+				phone.Tap(AppRun.Item(phone, "SNAP"));
 				Assert.True(phone.WaitFor("== CAMERA =="));
+				Assert.Contains("notification: Are you attending Event fest? | about fest", phone.Events);
 				Assert.True(File.Exists(Path.Combine(PATH.DATA, "fest", "templates", "a.png")));
 				Assert.True(File.Exists(Path.Combine(PATH.DATA, "fest", "stickers", "star.png")));
 				Assert.EndsWith("b.png", JalreRexApp.SelectedTemplate);
@@ -28,9 +31,27 @@ namespace JalreRex.Tests
 			using (var server = new EventServer())
 			{
 				var phone = AppRun.Start(server.Host);
+				phone.Tap(AppRun.Item(phone, "SNAP"));
 				phone.Type(2, "nosuchtag");
 				Assert.True(phone.WaitFor("alert: Not Found!"));
+				Assert.Single(phone.Events, e => e.StartsWith("alert:"));
 				Assert.Contains("== HomePage ==", phone.Screen());
+			}
+			var offline = AppRun.Start("127.0.0.1:1");
+			offline.Type(2, "techfest");
+			Assert.True(offline.WaitFor("alert: No connection"));
+		}
+
+		[Fact]
+		public void APublicTagStartsItsEvent()
+		{
+			using (var server = new EventServer())
+			{
+				server.AddEvent("party", "demoparty", new[] { "a.png" });
+				var phone = AppRun.Start(server.Host);
+				phone.Tap(AppRun.Item(phone, "] demoparty"));
+				Assert.True(phone.WaitFor("<CaptureNormal>"));
+				Assert.Null(JalreRexApp.HashTag);
 			}
 		}
 

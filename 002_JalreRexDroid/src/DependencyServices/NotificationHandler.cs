@@ -8,6 +8,14 @@ namespace JalreRex.Droid.DependencyServices
               
         public void Notify(string title, string text)
         {
+            var context = Android.App.Application.Context;
+            var notification = new Android.App.Notification.Builder(context)
+                .SetContentTitle(title)
+                .SetContentText(text)
+                .SetAutoCancel(true)
+                .Build();
+            var manager = (Android.App.NotificationManager)context.GetSystemService(Android.Content.Context.NotificationService);
+            manager.Notify(0, notification);
         }
 
         public void MakeToast(string message, int duration)
