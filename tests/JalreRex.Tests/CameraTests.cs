@@ -12,9 +12,10 @@ namespace JalreRex.Tests
 {
 	public class CameraTests
 	{
-		static JalreRex.Device.Phone OpenCamera(EventServer server, params string[] templates)
+		/// <summary>Starts the app and opens the camera of the event "fest" through its hashtag.</summary>
+		public static JalreRex.Device.Phone OpenCamera(EventServer server, string[] templates = null, string[] stickers = null, string template = "Classic", bool isPrivate = false)
 		{
-			server.AddEvent("fest", "techfest", templates.Length > 0 ? templates : new[] { "a.png" });
+			server.AddEvent("fest", "techfest", templates ?? new[] { "a.png" }, stickers, template: template, isPrivate: isPrivate);
 			var phone = AppRun.Start(server.Host);
 			phone.Type(2, "techfest");
 			Assert.True(phone.WaitFor("<CaptureNormal>"));
@@ -61,7 +62,7 @@ namespace JalreRex.Tests
 		{
 			using (var server = new EventServer())
 			{
-				var phone = OpenCamera(server, "a.png", "b.png", "c.png");
+				var phone = OpenCamera(server, new[] { "a.png", "b.png", "c.png" });
 				Assert.EndsWith("c.png", JalreRexApp.SelectedTemplate);
 				phone.Swipe(SwipeDirection.Left);
 				Assert.EndsWith("a.png", JalreRexApp.SelectedTemplate);

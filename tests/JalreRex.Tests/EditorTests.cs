@@ -15,12 +15,9 @@ namespace JalreRex.Tests
 {
 	public class EditorTests
 	{
-		public static JalreRex.Device.Phone Capture(EventServer server, string template = "JalreRex", string[] stickers = null)
+		public static JalreRex.Device.Phone Capture(EventServer server, string template = "JalreRex", string[] stickers = null, bool isPrivate = false)
 		{
-			server.AddEvent("fest", "techfest", new[] { "a.png" }, stickers, template: template);
-			var phone = AppRun.Start(server.Host);
-			phone.Type(2, "techfest");
-			Assert.True(phone.WaitFor("<CaptureNormal>"));
+			var phone = CameraTests.OpenCamera(server, stickers: stickers, template: template, isPrivate: isPrivate);
 			phone.Tap(AppRun.Item(phone, "<CaptureNormal>"));
 			Assert.True(phone.WaitFor("== ImageEditor =="));
 			return phone;
@@ -88,10 +85,7 @@ namespace JalreRex.Tests
 		{
 			using (var server = new EventServer())
 			{
-				server.AddEvent("fest", "techfest", new[] { "a.png" });
-				var phone = AppRun.Start(server.Host);
-				phone.Type(2, "techfest");
-				Assert.True(phone.WaitFor("<CaptureNormal>"));
+				var phone = CameraTests.OpenCamera(server);
 				phone.Tap(AppRun.Item(phone, "<Bars>"));
 				phone.Tap(AppRun.Item(phone, "Boomerang"));
 				phone.Tap(AppRun.Item(phone, "<CaptureBoomerangTimer>"));

@@ -60,11 +60,8 @@ namespace JalreRex.Tests
 		{
 			using (var server = new EventServer())
 			{
-				server.AddEvent("fest", "techfest", new[] { "a.png" });
-				var phone = AppRun.Start(server.Host);
-				phone.Type(2, "techfest");
-				Assert.True(phone.WaitFor("<CaptureNormal>"));
-				phone.Tap(5);
+				var phone = CameraTests.OpenCamera(server);
+				phone.Tap(AppRun.Item(phone, "<CaptureNormal>"));
 				Assert.True(phone.WaitFor("== ImageEditor =="));
 				Assert.True(File.Exists(Path.Combine(PATH.TEMP_RAW, JalreRexApp.SessionId, JalreRexApp.SessionId + "_00.jpg")));
 			}

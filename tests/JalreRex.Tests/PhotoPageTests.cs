@@ -10,9 +10,7 @@ namespace JalreRex.Tests
 	{
 		static JalreRex.Device.Phone Saved(EventServer server)
 		{
-			var phone = EditorTests.Capture(server);
-			phone.Tap(AppRun.Item(phone, "<Next>"));
-			Assert.True(phone.WaitFor("== SHARE YOUR IMAGE =="));
+			var phone = SaveTests.PrintPage(server);
 			phone.Tap(AppRun.Item(phone, "SAVE IMAGE"));
 			Assert.True(phone.WaitFor("] <Email> Email All"));
 			return phone;

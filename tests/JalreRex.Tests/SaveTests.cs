@@ -8,14 +8,9 @@ namespace JalreRex.Tests
 {
 	public class SaveTests
 	{
-		static JalreRex.Device.Phone PrintPage(EventServer server, bool isPrivate = false)
+		public static JalreRex.Device.Phone PrintPage(EventServer server, bool isPrivate = false)
 		{
-			server.AddEvent("fest", "techfest", new[] { "a.png" }, template: "JalreRex", isPrivate: isPrivate);
-			var phone = AppRun.Start(server.Host);
-			phone.Type(2, "techfest");
-			Assert.True(phone.WaitFor("<CaptureNormal>"));
-			phone.Tap(AppRun.Item(phone, "<CaptureNormal>"));
-			Assert.True(phone.WaitFor("<Next>"));
+			var phone = EditorTests.Capture(server, isPrivate: isPrivate);
 			phone.Tap(AppRun.Item(phone, "<Next>"));
 			Assert.True(phone.WaitFor("== SHARE YOUR IMAGE =="));
 			return phone;
