@@ -17,8 +17,8 @@ namespace JalreRex.Droid.DependencyServices
 {
     /// <summary>
     /// Forwards to the live CameraRenderer1 instance. ChangeFlash, SwitchCamera, TakePicture and
-    /// TakeBoomerangPicture assume it exists, while StartCamera and TryToFocus skip when it is
-    /// null.
+    /// TakeBoomerangPicture assume it exists, while StartCamera, StopCamera and TryToFocus skip
+    /// when it is null.
     /// </summary>
     public class CameraOperation : ICameraOperation
     {

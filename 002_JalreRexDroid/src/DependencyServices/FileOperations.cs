@@ -268,7 +268,7 @@ namespace JalreRex.Droid.DependencyServices
 		}
 
 		/// <summary>
-		/// Returns bare names, not paths. STARTWITH and CONTAINS are case-sensitive. Any failure,
+		/// Returns bare names, not paths. StartWith and Contains are case-sensitive. Any failure,
 		/// such as a missing folder, yields an empty array.
 		/// </summary>
 		public string[] GetFiles(string dir,string key=null, FILENAME_FILTER filter= default(FILENAME_FILTER))
