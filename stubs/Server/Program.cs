@@ -16,6 +16,8 @@ builder.Logging.ClearProviders();
 builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
 var app = builder.Build();
 var store = new Store(Path.GetFullPath(data));
+if (!File.Exists(store.Path("init.json")))
+	Console.Error.WriteLine($"No init.json in the data folder {Path.GetFullPath(data)}");
 
 app.MapGet("/api/jalrerex/init", () => Results.Text(File.ReadAllText(store.Path("init.json")), "application/json"));
 
