@@ -2,6 +2,8 @@ using System.IO;
 using JalreRex.Interfaces;
 using JalreRex.Model;
 using SkiaSharp;
+using System.Linq;
+using JalreRex.Shared;
 using Xamarin.Forms;
 using Xunit;
 
@@ -9,6 +11,19 @@ namespace JalreRex.Tests
 {
 	public class PlatformTests
 	{
+		[Fact]
+		public void IconShadowsAreDrawnByTheAndroidEffect()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = CameraTests.OpenCamera(server);
+				var icon = AppRun.Find<FontAwesomeIcon>(phone).First(i => i.Effects.OfType<ShadowEffect>().Any());
+				var text = (Android.Widget.TextView)((Xamarin.Forms.Platform.Android.LabelRenderer)Xamarin.Forms.Platform.Android.PlatformHost.GetRenderer(icon)).Control;
+				Assert.Equal(icon.Effects.OfType<ShadowEffect>().First().Radius, text.ShadowRadius);
+				Assert.True(text.ShadowRadius > 0);
+			}
+		}
+
 		[Fact]
 		public void DependencyServicesAreTheAndroidOnes()
 		{
