@@ -191,8 +191,6 @@ namespace Android.Hardware
 		}
 
 		public CameraFacing Facing { get; private set; }
-		public bool IsPreviewing { get; private set; }
-		public int DisplayOrientation { get; private set; }
 
 		public static Camera Open(int cameraId)
 		{
@@ -210,10 +208,10 @@ namespace Android.Hardware
 		public void SetParameters(Parameters value) => parameters = value.Copy();
 		public void SetPreviewTexture(Android.Graphics.SurfaceTexture surface) { }
 		public void SetPreviewCallback(IPreviewCallback callback) { }
-		public void SetDisplayOrientation(int degrees) => DisplayOrientation = degrees;
+		public void SetDisplayOrientation(int degrees) { }
 		public void EnableShutterSound(bool enabled) { }
-		public void StartPreview() => IsPreviewing = true;
-		public void StopPreview() => IsPreviewing = false;
+		public void StartPreview() { }
+		public void StopPreview() { }
 		public void CancelAutoFocus() { }
 
 		public void Release()

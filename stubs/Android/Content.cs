@@ -45,7 +45,6 @@ namespace Android.Content
 		public const string ActionPick = "android.intent.action.PICK";
 		public const string ActionGetContent = "android.intent.action.GET_CONTENT";
 		public const string ActionChooser = "android.intent.action.CHOOSER";
-		public const string ActionView = "android.intent.action.VIEW";
 		public const string ActionMediaScannerScanFile = "android.intent.action.MEDIA_SCANNER_SCAN_FILE";
 		public const string ExtraStream = "android.intent.extra.STREAM";
 		public const string ExtraText = "android.intent.extra.TEXT";
@@ -76,9 +75,7 @@ namespace Android.Content
 		public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
 		public Intent PutExtra(string name, string value) { extras[name] = value; return this; }
 		public Intent PutExtra(string name, Java.Lang.Object value) { extras[name] = value; return this; }
-		public Intent PutExtra(string name, int value) { extras[name] = value; return this; }
 		public string GetStringExtra(string name) => extras.TryGetValue(name, out var v) ? v as string : null;
-		public object GetExtra(string name) => extras.TryGetValue(name, out var v) ? v : null;
 
 		public static Intent CreateChooser(Intent target, string title)
 		{
@@ -185,12 +182,9 @@ namespace Android.Net
 
 namespace Android.OS
 {
+	/// <summary>The saved state handed to OnCreate; the app keeps none.</summary>
 	public class Bundle : Java.Lang.Object
 	{
-		readonly Dictionary<string, object> values = new Dictionary<string, object>();
-
-		public void PutString(string key, string value) => values[key] = value;
-		public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
 	}
 
 	public static class Environment

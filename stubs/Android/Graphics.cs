@@ -15,7 +15,6 @@ namespace Android.Graphics
 		}
 
 		public static Color Black => new Color(0, 0, 0);
-		public static Color White => new Color(255, 255, 255);
 
 		public SKColor ToSK() => new SKColor(R, G, B, A);
 	}
@@ -84,12 +83,6 @@ namespace Android.Graphics
 			return true;
 		}
 
-		public int GetPixel(int x, int y)
-		{
-			var c = Native.GetPixel(x, y);
-			return (c.Alpha << 24) | (c.Red << 16) | (c.Green << 8) | c.Blue;
-		}
-
 		public void Recycle()
 		{
 			Native?.Dispose();
@@ -134,12 +127,6 @@ namespace Android.Graphics
 		public bool PreScale(float sx, float sy)
 		{
 			Native = Native.PreConcat(SKMatrix.CreateScale(sx, sy));
-			return true;
-		}
-
-		public bool PostScale(float sx, float sy)
-		{
-			Native = Native.PostConcat(SKMatrix.CreateScale(sx, sy));
 			return true;
 		}
 
@@ -237,17 +224,6 @@ namespace Android.Graphics
 			var s = src == null ? new SKRect(0, 0, bitmap.Width, bitmap.Height) : new SKRect(src.Left, src.Top, src.Right, src.Bottom);
 			using (var p = paint?.ToSK() ?? new SKPaint { FilterQuality = SKFilterQuality.Medium })
 				canvas.DrawBitmap(bitmap.Native, s, dst.ToSK(), p);
-			canvas.Flush();
-		}
-
-		public void DrawBitmap(Bitmap bitmap, Matrix matrix, Paint paint)
-		{
-			canvas.Save();
-			var m = matrix.Native;
-			canvas.Concat(ref m);
-			using (var p = paint?.ToSK())
-				canvas.DrawBitmap(bitmap.Native, 0, 0, p);
-			canvas.Restore();
 			canvas.Flush();
 		}
 

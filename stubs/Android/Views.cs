@@ -188,8 +188,6 @@ namespace Android.Views
 			public int Height { get; set; }
 		}
 
-		public IReadOnlyList<View> Children => children;
-
 		public override void OnDetachedFromWindow()
 		{
 			foreach (var child in children.ToList())
