@@ -39,28 +39,35 @@ namespace JalreRex.Droid
 
 		/// <summary>
 		/// Writes the bitmap as a JPEG named after the prefix and the time into folder, or
-		/// PATH.TEMP_FINAL when folder is empty, and returns its path.
+		/// PATH.TEMP_FINAL when folder is empty, and returns its path. With async the file is
+		/// written in the background and the path comes back at once, so a burst of captures
+		/// keeps its pace.
 		/// </summary>
-		public static async Task<string> CreateFinalFile(Bitmap bitmap, string prefix, string folder, bool async)
+		public static Task<string> CreateFinalFile(Bitmap bitmap, string prefix, string folder, bool async)
 		{
 			if (string.IsNullOrEmpty(folder))
 				folder = PATH.TEMP_FINAL;
 			Directory.CreateDirectory(folder);
 			var path = System.IO.Path.Combine(folder, string.Format("{0}{1}.jpg", prefix, DateTime.UtcNow.Ticks));
 			if (async)
-				await Task.Run(() => SaveBitmap(path, bitmap));
+				Task.Run(() => SaveBitmap(path, bitmap));
 			else
 				SaveBitmap(path, bitmap);
-			return path;
+			return Task.FromResult(path);
 		}
 
+		/// <summary>
+		/// The file appears whole: it is written beside and then moved in place.
+		/// </summary>
 		public static void SaveBitmap(string path, Bitmap bitmap)
 		{
 			Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
-			using (var stream = new FileStream(path, FileMode.Create))
+			var part = path + ".part";
+			using (var stream = new FileStream(part, FileMode.Create))
 			{
 				bitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
 			}
+			File.Move(part, path, true);
 		}
 	}
 }
