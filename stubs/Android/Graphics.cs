@@ -53,6 +53,8 @@ namespace Android.Graphics
 		/// <summary>The part (x, y, width, height) of source, transformed by m around its centre.</summary>
 		public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
 		{
+			if (x < 0 || y < 0 || x + width > source.Width || y + height > source.Height)
+				throw new ArgumentException("The area must lie inside the source bitmap");
 			var map = m?.Native ?? SKMatrix.Identity;
 			var bounds = map.MapRect(new SKRect(0, 0, width, height));
 			var result = new SKBitmap((int)Math.Round(bounds.Width), (int)Math.Round(bounds.Height), SKColorType.Rgba8888, SKAlphaType.Premul);
