@@ -447,7 +447,7 @@ namespace Xamarin.Forms.Platform.Android
 				if (e == null || !pages.Contains(e))
 				{
 					attached.Remove(renderer);
-					renderer.View.OnDetachedFromWindow();
+					renderer.View.DetachFromWindow();
 				}
 			}
 		}

@@ -114,14 +114,22 @@ namespace Android.Views
 		{
 		}
 
-		/// <summary>The view leaves the window, as when its page is gone.</summary>
-		public virtual void OnDetachedFromWindow()
+		/// <summary>False once the view left the window, as when its page is gone; it draws no more.</summary>
+		public bool IsAttachedToWindow { get; private set; } = true;
+
+		public void DetachFromWindow()
+		{
+			IsAttachedToWindow = false;
+			OnDetachedFromWindow();
+		}
+
+		protected virtual void OnDetachedFromWindow()
 		{
 		}
 
 		public void Invalidate()
 		{
-			if (Width <= 0 || Height <= 0)
+			if (!IsAttachedToWindow || Width <= 0 || Height <= 0)
 				return;
 			var bitmap = Bitmap.CreateBitmap(Width, Height, Bitmap.Config.Argb8888);
 			OnDraw(new Canvas(bitmap));
@@ -188,10 +196,10 @@ namespace Android.Views
 			public int Height { get; set; }
 		}
 
-		public override void OnDetachedFromWindow()
+		protected override void OnDetachedFromWindow()
 		{
 			foreach (var child in children.ToList())
-				child.OnDetachedFromWindow();
+				child.DetachFromWindow();
 		}
 
 		public void AddView(View child)
@@ -251,7 +259,7 @@ namespace Android.Views
 			}
 		}
 
-		public override void OnDetachedFromWindow()
+		protected override void OnDetachedFromWindow()
 		{
 			if (SurfaceTexture != null)
 				listener?.OnSurfaceTextureDestroyed(SurfaceTexture);

@@ -32,8 +32,7 @@ namespace JalreRex.Tests
 				Assert.Contains("tab REGISTER (shown)", phone.Screen());
 				var first = AppRun.Item(phone, "entry <>");
 				phone.Tap(AppRun.Item(phone, "] REGISTER"));
-				Assert.True(phone.WaitFor("All fields are required!"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "All fields are required!");
 
 				phone.Type(first, "Bob");
 				phone.Type(first + 1, "Smith");
@@ -41,22 +40,18 @@ namespace JalreRex.Tests
 				phone.Type(first + 3, "pw1");
 				phone.Type(first + 4, "pw2");
 				phone.Tap(AppRun.Item(phone, "] REGISTER"));
-				Assert.True(phone.WaitFor("Make sure you type the correct password!"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "Make sure you type the correct password!");
 				phone.Type(first + 4, "pw1");
 				phone.Tap(AppRun.Item(phone, "] REGISTER"));
-				Assert.True(phone.WaitFor("Please type valid email address!"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "Please type valid email address!");
 
 				phone.Type(first + 2, "taken@example.com");
 				phone.Tap(AppRun.Item(phone, "] REGISTER"));
-				Assert.True(phone.WaitFor("alert: Failed! | Email taken@example.com is already taken."));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "alert: Failed! | Email taken@example.com is already taken.");
 
 				phone.Type(first + 2, "bob@example.com");
 				phone.Tap(AppRun.Item(phone, "] REGISTER"));
-				Assert.True(phone.WaitFor("alert: Success!"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "alert: Success!");
 				Assert.True(phone.WaitFor("== LOGIN =="));
 				Assert.Contains("bob@example.com", File.ReadAllText(Path.Combine(server.Data, "users.json")));
 			}
@@ -69,14 +64,12 @@ namespace JalreRex.Tests
 			{
 				server.AddUser("ana@example.com", "secret1", "Ana");
 				var phone = Login(server, "ana@example.com", "wrong");
-				Assert.True(phone.WaitFor("Reason:The user name or password is incorrect."));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "Reason:The user name or password is incorrect.");
 				Assert.False(AppRun.IsLoggedIn());
 
 				phone.Type(AppRun.Item(phone, "entry <>") + 1, "");
 				phone.Tap(AppRun.Item(phone, "] LOGIN"));
-				Assert.True(phone.WaitFor("Username and password are required."));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "Username and password are required.");
 
 				phone.Tap(AppRun.Item(phone, "Forget password?"));
 				Assert.Contains("uri: http://" + server.Host + "/forgotpassword", phone.Events);
@@ -103,28 +96,23 @@ namespace JalreRex.Tests
 
 				phone.Type(name + 2, "secret1");
 				phone.Tap(AppRun.Item(phone, "SAVE"));
-				Assert.True(phone.WaitFor("New password can't be empty"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "New password can't be empty");
 				phone.Type(name + 3, "new1");
 				phone.Tap(AppRun.Item(phone, "SAVE"));
-				Assert.True(phone.WaitFor("Confirm new password can't be empty"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "Confirm new password can't be empty");
 				phone.Type(name + 4, "new2");
 				phone.Tap(AppRun.Item(phone, "SAVE"));
-				Assert.True(phone.WaitFor("Make sure you type the correct password!"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "Make sure you type the correct password!");
 
 				phone.Type(name + 2, "wrong");
 				phone.Type(name + 4, "new1");
 				phone.Tap(AppRun.Item(phone, "SAVE"));
-				Assert.True(phone.WaitFor("alert: Info! | Sorry, Incorrect password."));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "alert: Info! | Sorry, Incorrect password.");
 
 				phone.Type(name, "Anna");
 				phone.Type(name + 2, "secret1");
 				phone.Tap(AppRun.Item(phone, "SAVE"));
-				Assert.True(phone.WaitFor("alert: Success! | Data updated successfully"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "alert: Success! | Data updated successfully");
 				var users = File.ReadAllText(Path.Combine(server.Data, "users.json"));
 				Assert.Contains("Anna", users);
 

@@ -63,11 +63,28 @@ namespace JalreRex.Tests
 					yield return e;
 		}
 
-		/// <summary>The number of the item whose line on the screen ends with the text, else holds it.</summary>
+		/// <summary>Waits for the alert that holds the text and answers it with OK.</summary>
+		public static void Alert(Phone phone, string text)
+		{
+			Xunit.Assert.True(phone.WaitFor(text), "no alert with: " + text);
+			phone.Answer("OK");
+		}
+
+		/// <summary>
+		/// The number of the item whose line on the screen ends with the text, else holds it;
+		/// waits for it to show.
+		/// </summary>
 		public static int Item(Phone phone, string text)
 		{
-			var lines = phone.Screen().Split('\n').Where(l => l.StartsWith("[")).ToList();
-			var line = lines.FirstOrDefault(l => l.EndsWith(text)) ?? lines.First(l => l.Contains(text));
+			string line = null;
+			for (int i = 0; i < 300 && line == null; i++)
+			{
+				if (i > 0)
+					System.Threading.Thread.Sleep(50);
+				var lines = phone.Screen().Split('\n').Where(l => l.StartsWith("[")).ToList();
+				line = lines.FirstOrDefault(l => l.EndsWith(text)) ?? lines.FirstOrDefault(l => l.Contains(text));
+			}
+			Xunit.Assert.True(line != null, "no item with: " + text);
 			return int.Parse(line.Substring(1, line.IndexOf(']') - 1));
 		}
 

@@ -124,8 +124,7 @@ namespace JalreRex.Tests
 				phone.Tap(AppRun.Item(phone, "Home"));
 				phone.Camera(AppRun.QrPicture(Path.Combine(AppRun.Storage, "qr", "other.png"), "hello world"));
 				phone.Tap(AppRun.Item(phone, "SCAN QR CODE"));
-				Assert.True(phone.WaitFor("Unrecognized format"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "Unrecognized format");
 				Assert.True(phone.WaitFor("== HomePage =="));
 			}
 		}

@@ -36,14 +36,12 @@ namespace JalreRex.Tests
 				Assert.Contains(phone.Events, e => e.Contains("action.SEND type=image/* stream=content://com.example.jalrerex.provider" + PATH.FINAL));
 
 				phone.Tap(AppRun.Item(phone, "<Print> Print"));
-				Assert.True(phone.WaitFor("Please take your photo at print station"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "Please take your photo at print station");
 				Assert.Contains("_[CLEAN].JPG", File.ReadAllText(Path.Combine(server.Data, "printqueue.json")));
 
 				File.Delete(Path.Combine(server.Data, "sets.json"));
 				phone.Tap(AppRun.Item(phone, "<Print> Print"));
-				Assert.True(phone.WaitFor("alert: Sorry! | The image can't be found for printing"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "alert: Sorry! | The image can't be found for printing");
 			}
 		}
 
@@ -55,8 +53,7 @@ namespace JalreRex.Tests
 				var phone = Saved(server);
 				phone.Tap(AppRun.Item(phone, "Email All"));
 				phone.Tap(AppRun.Item(phone, "SEND"));
-				Assert.True(phone.WaitFor("alert: Sorry! | Please type email address!"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "alert: Sorry! | Please type email address!");
 
 				phone.Type(AppRun.Item(phone, "entry <e.g. test@test.com>"), "friend@example.com");
 				phone.Tap(AppRun.Item(phone, "SEND"));

@@ -111,8 +111,7 @@ namespace JalreRex.Tests
 			File.WriteAllText(PATH.PROJECT, JsonConvert.SerializeObject(new[] { Event("http://127.0.0.1:1/events/fest", 0, 1) }));
 			JalreRexApp.Project = new JalreRexProject { Url = "http://127.0.0.1:1/events/fest" };
 			var loading = UiThread.Invoke(() => JalreRexApp.LoadProject());
-			Assert.True(phone.WaitFor("alert: You are offline!"));
-			phone.Answer("OK");
+			AppRun.Alert(phone, "alert: You are offline!");
 			Assert.False(loading.GetAwaiter().GetResult());
 			Assert.Empty(OnUi(JalreRexApp.GetSavedProject));
 		}

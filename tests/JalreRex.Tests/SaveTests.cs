@@ -64,8 +64,7 @@ namespace JalreRex.Tests
 				Assert.Contains("PRIVATE", phone.Screen());
 				phone.Type(AppRun.Item(phone, "e.g. test@test.com"), "not-a-mail");
 				phone.Tap(AppRun.Item(phone, "SAVE IMAGE"));
-				Assert.True(phone.WaitFor("alert: Oops! | Please type valid email address!"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "alert: Oops! | Please type valid email address!");
 				Assert.False(Directory.Exists(PATH.FINAL));
 				Assert.Empty(JalreRexApp.GetSavedHistory().Result);
 			}
@@ -99,8 +98,7 @@ namespace JalreRex.Tests
 				Directory.CreateDirectory(Path.GetDirectoryName(blocker));
 				File.WriteAllText(blocker, "not a folder");
 				phone.Tap(AppRun.Item(phone, "SAVE IMAGE"));
-				Assert.True(phone.WaitFor("alert: Failed! | Sorry, your image was failed to upload. Please try again!"));
-				phone.Answer("OK");
+				AppRun.Alert(phone, "alert: Failed! | Sorry, your image was failed to upload. Please try again!");
 				Assert.Contains("== SHARE YOUR IMAGE ==", phone.Screen());
 
 				File.Delete(blocker);
