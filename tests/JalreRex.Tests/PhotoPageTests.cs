@@ -30,10 +30,11 @@ namespace JalreRex.Tests
 				Assert.Single(Directory.GetFiles(PATH.FINAL));
 
 				phone.Tap(AppRun.Item(phone, "Download all"));
+				Assert.True(System.Threading.SpinWait.SpinUntil(() => phone.Events.Count(e => e.Contains("toast: Image has been saved")) == 2, 15000));
 				Assert.Equal(2, Directory.GetFiles(PATH.FINAL).Length);
 
 				phone.Tap(AppRun.Item(phone, "<Share> Share"));
-				Assert.Contains(phone.Events, e => e.Contains("action.SEND type=image/* stream=content://com.example.jalrerex.provider" + PATH.FINAL));
+				Assert.True(phone.WaitFor("action.SEND type=image/* stream=content://com.example.jalrerex.provider" + PATH.FINAL));
 
 				phone.Tap(AppRun.Item(phone, "<Print> Print"));
 				AppRun.Alert(phone, "Please take your photo at print station");
