@@ -139,7 +139,7 @@ namespace Android.Views
 		public virtual bool OnTouchEvent(MotionEvent e) => false;
 
 		/// <summary>A touch as the device delivers it: the Touch handlers, else OnTouchEvent.</summary>
-		public bool DispatchTouchEvent(MotionEvent e)
+		public virtual bool DispatchTouchEvent(MotionEvent e)
 		{
 			if (Touch != null)
 			{
@@ -163,8 +163,8 @@ namespace Android.Views
 		{
 		}
 
-		/// <summary>A plain bitmap the size of the view: nothing draws Forms views here.</summary>
-		public Bitmap GetDrawingCache(bool autoScale)
+		/// <summary>A plain bitmap the size of the view; the DecorView's is the screen.</summary>
+		public virtual Bitmap GetDrawingCache(bool autoScale)
 		{
 			var bmp = Bitmap.CreateBitmap(Math.Max(Width, 1), Math.Max(Height, 1), Bitmap.Config.Argb8888);
 			bmp.Native.Erase(SkiaSharp.SKColors.White);
@@ -173,6 +173,13 @@ namespace Android.Views
 
 		public void DestroyDrawingCache()
 		{
+		}
+
+		/// <summary>Draws what the view drew at its last Invalidate.</summary>
+		internal virtual void DrawLast(SkiaSharp.SKCanvas canvas)
+		{
+			if (Drawn != null && !Drawn.IsRecycled)
+				canvas.DrawBitmap(Drawn.Native, 0, 0);
 		}
 	}
 
@@ -211,6 +218,22 @@ namespace Android.Views
 		public void RemoveView(View child)
 		{
 			children.Remove(child);
+		}
+
+		/// <summary>The children get the touch first, topmost first, then the group itself.</summary>
+		public override bool DispatchTouchEvent(MotionEvent e)
+		{
+			foreach (var child in Enumerable.Reverse(children.ToList()))
+				if (child.DispatchTouchEvent(e))
+					return true;
+			return base.DispatchTouchEvent(e);
+		}
+
+		internal override void DrawLast(SkiaSharp.SKCanvas canvas)
+		{
+			base.DrawLast(canvas);
+			foreach (var child in children)
+				child.DrawLast(canvas);
 		}
 
 		public override View FindViewById(int id) => base.FindViewById(id) ?? children.Select(c => c.FindViewById(id)).FirstOrDefault(v => v != null);
@@ -286,7 +309,7 @@ namespace Android.Views
 	{
 		public Window(Context context)
 		{
-			DecorView = new ViewGroup(context) { Id = Android.Resource.Id.Content };
+			DecorView = new DecorView(context) { Id = Android.Resource.Id.Content };
 		}
 
 		public ViewGroup DecorView { get; private set; }

@@ -1,6 +1,6 @@
 // Stand-in for the phone: it starts MainActivity the way Android does, prints the screen as text
 // (page title, visible texts, numbered tappable items, entries and switches), shows toasts,
-// alerts, started activities and opened uris, and takes typed touches.
+// alerts, started activities and opened uris, and takes typed touches and finger strokes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -266,6 +266,20 @@ namespace JalreRex.Device
 				var main = Application.Current.MainPage;
 				if (!main.SendBackButtonPressed())
 					Add("exit: back from the first page");
+			});
+			Settle();
+		}
+
+		/// <summary>A finger stroke in screen pixels: a touch down, a few moves and an up, through the screen's touch dispatch.</summary>
+		public void Draw(float x1, float y1, float x2, float y2)
+		{
+			UiThread.Invoke(() =>
+			{
+				var screen = Activity.Window.DecorView;
+				screen.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(Android.Views.MotionEventActions.Down, 0, (0, x1, y1)));
+				for (int i = 1; i <= 4; i++)
+					screen.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(Android.Views.MotionEventActions.Move, 0, (0, x1 + (x2 - x1) * i / 4, y1 + (y2 - y1) * i / 4)));
+				screen.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(Android.Views.MotionEventActions.Up, 0, (0, x2, y2)));
 			});
 			Settle();
 		}

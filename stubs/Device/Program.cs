@@ -29,7 +29,7 @@ namespace JalreRex.Device
 				last = screen;
 			};
 			print();
-			Console.WriteLine("commands: tap N, type N TEXT, toggle N, swipe left|right, back, answer BUTTON, camera IMAGE, pick [IMAGE], wait SECONDS, screen, quit");
+			Console.WriteLine("commands: tap N, type N TEXT, toggle N, swipe left|right, draw X1 Y1 X2 Y2, back, answer BUTTON, camera IMAGE, pick [IMAGE], wait SECONDS, screen, quit");
 
 			string line;
 			while ((line = Console.ReadLine()) != null)
@@ -43,6 +43,10 @@ namespace JalreRex.Device
 						case "type": phone.Type(int.Parse(parts[1]), parts.Length > 2 ? parts[2] : ""); break;
 						case "toggle": phone.Toggle(int.Parse(parts[1])); break;
 						case "swipe": phone.Swipe(parts[1] == "left" ? SwipeDirection.Left : SwipeDirection.Right); break;
+						case "draw":
+							var at = line.Trim().Split(' ').Skip(1).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+							phone.Draw(at[0], at[1], at[2], at[3]);
+							break;
 						case "back": phone.Back(); break;
 						case "answer": if (!phone.Answer(string.Join(" ", parts.Skip(1)))) Console.WriteLine("no such button"); break;
 						case "camera": phone.Camera(parts[1]); break;

@@ -144,9 +144,17 @@ namespace JalreRex.Tests
 				Assert.Contains("entry <> 127.0.0.1\n", phone.Screen());
 
 				phone.Tap(AppRun.Item(phone, "SAVE"));
-				Assert.True(phone.WaitFor("Data updated successfully"));
+				AppRun.Alert(phone, "Data updated successfully");
 				Assert.Equal("http://127.0.0.1/", CONSTANT.APISERVER);
 				Assert.True(JalreRexApp.IsMirroring);
+
+				server.AddEvent("fest", "techfest", new[] { "a.png" });
+				phone.Back();
+				phone.Type(AppRun.Item(phone, "entry <e.g. thatshowwelol>"), "techfest");
+				phone.Camera(AppRun.Picture(Path.Combine(Path.GetTempPath(), "jalrerex-redblue.png"), 600, 400, SkiaSharp.SKColors.Red, SkiaSharp.SKColors.Blue, leftRight: true));
+				phone.Tap(AppRun.Item(phone, "<CaptureNormal>"));
+				Assert.True(phone.WaitFor("== ImageEditor =="));
+				AppRun.Pixels(((Xamarin.Forms.FileImageSource)AppRun.Find<Xamarin.Forms.Image>(phone).First().Source).File, (100, 500, SkiaSharp.SKColors.Blue));
 			}
 		}
 	}

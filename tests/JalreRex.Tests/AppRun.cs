@@ -105,21 +105,33 @@ namespace JalreRex.Tests
 			return path;
 		}
 
-		/// <summary>A picture of one colour, or two: top half and bottom half.</summary>
-		public static string Picture(string path, int width, int height, SKColor top, SKColor bottom, SKEncodedImageFormat format = SKEncodedImageFormat.Png)
+		/// <summary>A picture of one colour, or two: top half and bottom half, or left and right with leftRight.</summary>
+		public static string Picture(string path, int width, int height, SKColor top, SKColor bottom, SKEncodedImageFormat format = SKEncodedImageFormat.Png, bool leftRight = false)
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			using (var bmp = new SKBitmap(width, height, SKColorType.Rgba8888, SKAlphaType.Premul))
 			{
 				for (int y = 0; y < height; y++)
 					for (int x = 0; x < width; x++)
-						bmp.SetPixel(x, y, y < height / 2 ? top : bottom);
+						bmp.SetPixel(x, y, (leftRight ? x < width / 2 : y < height / 2) ? top : bottom);
 				using (var image = SKImage.FromBitmap(bmp))
 				using (var data = image.Encode(format, 100))
 				using (var stream = File.Create(path))
 					data.SaveTo(stream);
 			}
 			return path;
+		}
+
+		/// <summary>Asserts that the saved picture has about the colour at each point: (x, y, colour).</summary>
+		public static void Pixels(string path, params (int x, int y, SKColor colour)[] points)
+		{
+			using (var bmp = SKBitmap.Decode(path))
+				foreach (var (x, y, colour) in points)
+				{
+					var seen = bmp.GetPixel(x, y);
+					Xunit.Assert.True(System.Math.Abs(seen.Red - colour.Red) < 80 && System.Math.Abs(seen.Green - colour.Green) < 80 && System.Math.Abs(seen.Blue - colour.Blue) < 80,
+						Path.GetFileName(path) + " at " + x + "," + y + " is " + seen + ", not " + colour);
+				}
 		}
 	}
 }

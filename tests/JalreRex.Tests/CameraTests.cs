@@ -115,7 +115,7 @@ namespace JalreRex.Tests
 				Assert.Contains("<CaptureNormal>", phone.Screen());
 
 				phone.Tap(AppRun.Item(phone, "<Picture_o>"));
-				phone.Pick(AppRun.Picture(Path.Combine(AppRun.Storage, "Pictures", "beach.jpg"), 3000, 2000, SKColor(0), SKColor(0), SkiaSharp.SKEncodedImageFormat.Jpeg));
+				phone.Pick(AppRun.Picture(Path.Combine(AppRun.Storage, "Pictures", "beach.jpg"), 3000, 2000, SkiaSharp.SKColors.Red, SkiaSharp.SKColors.Blue, SkiaSharp.SKEncodedImageFormat.Jpeg, leftRight: true));
 				Assert.True(phone.WaitFor("<Rotate>"));
 				var picture = AppRun.Find<PinchToZoomContainer>(phone).Single().Content;
 				phone.Tap(AppRun.Item(phone, "<Rotate>"));
@@ -125,12 +125,30 @@ namespace JalreRex.Tests
 				phone.Tap(AppRun.Item(phone, "<Arrow_Alt>"));
 				Assert.Equal(1, picture.Scale);
 				Assert.Equal(0, picture.Rotation);
+				phone.Tap(AppRun.Item(phone, "<Rotate>"));
+				phone.Tap(AppRun.Item(phone, "<Rotate>"));
 
 				phone.Tap(AppRun.Item(phone, "<Next>"));
 				Assert.True(phone.WaitFor("== ImageEditor =="));
+				// Turned a quarter to the right: the left half is on top, black around it.
+				AppRun.Pixels(((FileImageSource)AppRun.Find<Image>(phone).First().Source).File, (600, 600, SkiaSharp.SKColors.Red), (600, 1200, SkiaSharp.SKColors.Blue), (100, 900, SkiaSharp.SKColors.Black));
 			}
 		}
 
-		static SkiaSharp.SKColor SKColor(int unused) => SkiaSharp.SKColors.Green;
+		[Fact]
+		public void ABoomerangWithoutTheTimerKeepsEveryFrame()
+		{
+			using (var server = new EventServer())
+			{
+				var phone = OpenCamera(server);
+				phone.Tap(AppRun.Item(phone, "<Bars>"));
+				phone.Tap(AppRun.Item(phone, "Boomerang"));
+				phone.Tap(AppRun.Item(phone, "<Bars>"));
+				phone.Tap(AppRun.Item(phone, "Timer"));
+				phone.Tap(AppRun.Item(phone, "<CaptureBoomerang>"));
+				Assert.True(phone.WaitFor("== BoomerangEditor ==", 20000));
+				Assert.Equal(JalreRexApp.BoomerangFrames, JalreRexApp.BoomerangFiles.Count(File.Exists));
+			}
+		}
 	}
 }

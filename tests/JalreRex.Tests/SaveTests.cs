@@ -44,7 +44,8 @@ namespace JalreRex.Tests
 				Assert.NotEmpty(code);
 				Assert.True(File.Exists(main.Replace("_main", "_[CLEAN]")));
 				Assert.Equal(code, JalreRexApp.GetSavedHistory().Result.Single().IdQr);
-				Assert.True(File.Exists(Path.Combine(server.Data, "uploads", "fest", "JalreRex", Path.GetFileName(main))));
+				// The frame's red top over the photo, the camera's picture below it.
+				AppRun.Pixels(Path.Combine(server.Data, "uploads", "fest", "JalreRex", Path.GetFileName(main)), (300, 300, SkiaSharp.SKColors.Red), (300, 1500, new SkiaSharp.SKColor(90, 140, 200)));
 				var logs = File.ReadAllText(Path.Combine(server.Data, "logs.json"));
 				Assert.Contains("SHARE_VIA_FB", logs);
 				Assert.Contains("SHARE_VIA_TWITTER", logs);

@@ -8,6 +8,7 @@ using Android.Graphics;
 using Android.Hardware;
 using Android.Util;
 using Android.Views;
+using JalreRex.Droid.DependencyServices;
 using JalreRex.Model;
 using JalreRex.Shared;
 using JalreRex.Views;
@@ -326,6 +327,7 @@ namespace JalreRex.Droid.CustomRenderer
 
         public void TakeBoomerangPicture()
         {
+            JalreRexApp.BoomerangFiles = new List<string>();
             timercounter = 0;
             // Burst frames are taken at BoomerangFrameRate, used as a period in milliseconds.
             timer = new AppTimer(TimeSpan.FromMilliseconds(JalreRexApp.BoomerangFrameRate), TimerCallback);
@@ -341,7 +343,7 @@ namespace JalreRex.Droid.CustomRenderer
                 var _path = Path.Combine(SessionFolder,
                     string.Format("{0}_{1:00}.jpg", JalreRexApp.SessionId, timercounter));
 
-                Helpers.SaveBitmap(_path, textureView.Bitmap);
+                Helpers.SaveBitmap(_path, JalreRexApp.IsMirroring ? BitmapService.Mirror(textureView.Bitmap) : textureView.Bitmap);
                 timercounter++;
                 // Flipping the indicator each frame makes it blink during the burst.
                 CameraPage.Instance.ShowCaptureIndicator = !CameraPage.Instance.ShowCaptureIndicator;
@@ -366,7 +368,7 @@ namespace JalreRex.Droid.CustomRenderer
             var _path =
                 Path.Combine(SessionFolder, string.Format("{0}_{1:00}.jpg", JalreRexApp.SessionId, timercounter));
 
-            Helpers.SaveBitmap(_path, textureView.Bitmap);
+            Helpers.SaveBitmap(_path, JalreRexApp.IsMirroring ? BitmapService.Mirror(textureView.Bitmap) : textureView.Bitmap);
 
             if (JalreRexApp.CaptureMode != "BOOMERANG")
             {
