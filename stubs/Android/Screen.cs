@@ -95,17 +95,18 @@ namespace Android.Views
 			if (visual != null)
 			{
 				if (visual.Opacity < 1)
-					canvas.SaveLayer(new SKPaint { Color = SKColors.White.WithAlpha((byte)(visual.Opacity * 255)) });
+					using (var layer = new SKPaint { Color = SKColors.White.WithAlpha((byte)(visual.Opacity * 255)) })
+						canvas.SaveLayer(layer);
 				var bounds = SKRect.Create((float)visual.Width, (float)visual.Height);
 				if (!visual.BackgroundColor.IsDefault)
-					using (var paint = new SKPaint { Color = ToSK(visual.BackgroundColor) })
+					using (var paint = new SKPaint { Color = visual.BackgroundColor.ToAndroid().ToSK() })
 						canvas.DrawRect(bounds, paint);
 				canvas.Save();
 				canvas.ClipRect(bounds);
 				if (visual is Image image)
 					DrawPicture(canvas, image, bounds);
 				else if (visual is Label label && !string.IsNullOrEmpty(label.Text))
-					using (var paint = new SKPaint { Color = label.TextColor.IsDefault ? SKColors.Black : ToSK(label.TextColor), TextSize = (float)label.FontSize, IsAntialias = true })
+					using (var paint = new SKPaint { Color = label.TextColor.ToAndroid().ToSK(), TextSize = (float)label.FontSize, IsAntialias = true })
 						canvas.DrawText(label.Text, 0, (float)label.FontSize, paint);
 				var native = PlatformHost.GetRenderer(visual)?.View;
 				if (native != null)
@@ -119,8 +120,6 @@ namespace Android.Views
 				Draw(canvas, child, map);
 			canvas.RestoreToCount(saved);
 		}
-
-		static SKColor ToSK(Xamarin.Forms.Color color) => new SKColor((byte)(color.R * 255), (byte)(color.G * 255), (byte)(color.B * 255), (byte)(color.A * 255));
 
 		/// <summary>The image's picture, fitted into its bounds by its Aspect.</summary>
 		static void DrawPicture(SKCanvas canvas, Image image, SKRect bounds)

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using JalreRex.Droid.CustomRenderer;
 using JalreRex.Model;
 using JalreRex.Shared;
 using JalreRex.Views;
