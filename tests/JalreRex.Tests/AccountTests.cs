@@ -50,6 +50,13 @@ namespace JalreRex.Tests
 				AppRun.Alert(phone, "alert: Failed! | Email taken@example.com is already taken.");
 
 				phone.Type(first + 2, "bob@example.com");
+				using (var gateway = new RawServer(502, "<html>Bad Gateway</html>"))
+				{
+					CONSTANT.APISERVER = "http://" + gateway.Host + "/";
+					phone.Tap(AppRun.Item(phone, "] REGISTER"));
+					AppRun.Alert(phone, "alert: Failed! |  [OK]");
+					CONSTANT.APISERVER = "http://" + server.Host + "/";
+				}
 				phone.Tap(AppRun.Item(phone, "] REGISTER"));
 				AppRun.Alert(phone, "alert: Success!");
 				Assert.True(phone.WaitFor("== LOGIN =="));
@@ -66,6 +73,13 @@ namespace JalreRex.Tests
 				var phone = Login(server, "ana@example.com", "wrong");
 				AppRun.Alert(phone, "Reason:The user name or password is incorrect.");
 				Assert.False(AppRun.IsLoggedIn());
+				using (var refusing = new RawServer(401, ""))
+				{
+					CONSTANT.APISERVER = "http://" + refusing.Host + "/";
+					phone.Tap(AppRun.Item(phone, "] LOGIN"));
+					AppRun.Alert(phone, "Reason: [OK]");
+					CONSTANT.APISERVER = "http://" + server.Host + "/";
+				}
 
 				phone.Type(AppRun.Item(phone, "entry <>") + 1, "");
 				phone.Tap(AppRun.Item(phone, "] LOGIN"));

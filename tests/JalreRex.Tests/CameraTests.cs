@@ -35,6 +35,12 @@ namespace JalreRex.Tests
 				Assert.True(phone.WaitFor("\n2\n", 3000));
 				Assert.True(phone.WaitFor("\n1\n", 3000));
 				Assert.True(phone.WaitFor("== ImageEditor ==", 5000));
+
+				// Back on the camera, the menu shows the timer still on.
+				phone.Tap(AppRun.Item(phone, "<Back>"));
+				Assert.True(phone.WaitFor("<CaptureNormalTimer>"));
+				Assert.Equal(CONSTANT.MAINCOLOR, Android.Runtime.UiThread.Invoke(() => JalreRex.Views.CameraPage.Instance.btn_menuTimer._label.TextColor));
+				Assert.DoesNotContain(phone.Events, e => e.StartsWith("alert:") || e.StartsWith("error:"));
 			}
 		}
 
@@ -50,10 +56,13 @@ namespace JalreRex.Tests
 
 				phone.Tap(AppRun.Item(phone, "<Camera>"));
 				Assert.Equal(CameraFacing.Back, Camera.Opened.Facing);
+				var co = DependencyService.Get<JalreRex.Interfaces.ICameraOperation>();
 				phone.Tap(AppRun.Item(phone, "<Flashlight>"));
 				Assert.Equal("torch", Camera.Opened.GetParameters().FlashMode);
+				Assert.True(co.IsFlashOn());
 				phone.Tap(AppRun.Item(phone, "<Flashlight>"));
 				Assert.Equal("off", Camera.Opened.GetParameters().FlashMode);
+				Assert.False(co.IsFlashOn());
 			}
 		}
 
@@ -86,6 +95,45 @@ namespace JalreRex.Tests
 				phone.Back();
 				Assert.Contains("== HomePage ==", phone.Screen());
 				Assert.Null(Camera.Opened);
+			}
+		}
+
+		[Fact]
+		public void ACameraThatFailsToOpenIsReported()
+		{
+			using (var server = new EventServer())
+			{
+				server.AddEvent("fest", "techfest", new[] { "a.png" });
+				var phone = AppRun.Start(server.Host);
+				Camera.Open(0);
+				phone.Type(2, "techfest");
+				Assert.True(phone.WaitFor("toast: Fail to connect to camera service"));
+				Assert.Contains("<CaptureNormal>", phone.Screen());
+				Assert.DoesNotContain(phone.Events, e => e.StartsWith("error:"));
+			}
+		}
+
+		[Fact]
+		public void AnAnimatedSquareFrameFillsTheHeightCentred()
+		{
+			using (var server = new EventServer())
+			{
+				server.AddEvent("fest", "techfest", new[] { "a.png" });
+				var json = Path.Combine(server.Data, "fest", "event.json");
+				File.WriteAllText(json, File.ReadAllText(json).Replace("\"Id\":1,", "\"Id\":1,\"AnimFrameMs\":100,").Replace("\"IsPrivate\":false,", "\"IsPrivate\":false,\"IsAnimated\":true,"));
+				AppRun.Picture(Path.Combine(server.Data, "fest", "a.png"), 40, 40, SkiaSharp.SKColors.Red, SkiaSharp.SKColors.Blue, leftRight: true);
+				var phone = AppRun.Start(server.Host);
+				phone.Type(2, "techfest");
+				Assert.True(phone.WaitFor("<CaptureNormal>"));
+				// Just right of the photo area's middle the frame's right half shows.
+				var size = JalreRexApp.ImageSize;
+				var x = (int)((size.X + size.W * 0.56) * JalreRexApp.ScreenDensity);
+				var y = JalreRexApp.StatusBarHeight + (int)((size.Y + size.H / 2) * JalreRexApp.ScreenDensity);
+				Assert.True(System.Threading.SpinWait.SpinUntil(() =>
+				{
+					var seen = UiThread.Invoke(() => phone.Activity.Window.DecorView.GetDrawingCache(true)).Native.GetPixel(x, y);
+					return seen.Blue > 150 && seen.Red < 100;
+				}, 5000));
 			}
 		}
 

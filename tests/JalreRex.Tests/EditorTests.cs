@@ -34,6 +34,11 @@ namespace JalreRex.Tests
 				var phone = Capture(server, stickers: new[] { "star.png" }, camera: redBlue);
 				var editor = phone.ShownPage;
 
+				// The text tool opened and closed before any text was added.
+				phone.Tap(AppRun.Item(phone, "<Text>"));
+				phone.Tap(AppRun.Item(phone, "<Text>"));
+				Assert.DoesNotContain(phone.Events, e => e.StartsWith("error:"));
+
 				phone.Tap(AppRun.Item(phone, "<Text>"));
 				phone.Type(AppRun.Item(phone, "editor <>"), "Hello party");
 				phone.Tap(AppRun.Item(phone, "<Done>"));
@@ -90,6 +95,7 @@ namespace JalreRex.Tests
 				phone.Tap(AppRun.Item(phone, "Boomerang"));
 				phone.Tap(AppRun.Item(phone, "<CaptureBoomerangTimer>"));
 				Assert.True(phone.WaitFor("== BoomerangEditor ==", 20000));
+				Assert.True(Android.Runtime.UiThread.Invoke(() => CameraPage.Instance.btn_capture.IsEnabled));
 				Assert.Equal(JalreRexApp.BoomerangFrames, JalreRexApp.BoomerangFiles.Count);
 				Assert.All(JalreRexApp.BoomerangFiles, f => Assert.True(File.Exists(f)));
 				var canvas = AppRun.Find<CanvasView>(phone).Single(c => c.IsBoomerang);

@@ -23,12 +23,7 @@ namespace JalreRex.Tests
 			Directory.CreateDirectory(Data);
 			File.WriteAllText(Path.Combine(Data, "init.json"), "{\"MinVersion\":0,\"PublicTags\":[\"demoparty\"]}");
 			if (port == 0)
-			{
-				var listener = new TcpListener(IPAddress.Loopback, 0);
-				listener.Start();
-				port = ((IPEndPoint)listener.LocalEndpoint).Port;
-				listener.Stop();
-			}
+				port = FreePort();
 			Host = "127.0.0.1:" + port;
 			var bin = new DirectoryInfo(AppContext.BaseDirectory);
 			var root = bin;
@@ -92,11 +87,62 @@ namespace JalreRex.Tests
 		public string Host { get; private set; }
 		public string Data { get; private set; }
 
+		/// <summary>A free port on 127.0.0.1.</summary>
+		public static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
 		public void Dispose()
 		{
 			try { process.Kill(true); } catch (InvalidOperationException) { }
 			process.WaitForExit(5000);
 			try { Directory.Delete(Data, true); } catch (IOException) { }
+		}
+	}
+
+	/// <summary>
+	/// A server on a free 127.0.0.1 port that answers every request with one status and body,
+	/// for the answers the event server replacement never gives.
+	/// </summary>
+	public sealed class RawServer : IDisposable
+	{
+		readonly HttpListener listener = new HttpListener();
+
+		public RawServer(int status, string body)
+		{
+			Host = "127.0.0.1:" + EventServer.FreePort();
+			listener.Prefixes.Add("http://" + Host + "/");
+			listener.Start();
+			System.Threading.Tasks.Task.Run(async () =>
+			{
+				while (listener.IsListening)
+				{
+					try
+					{
+						var context = await listener.GetContextAsync();
+						context.Response.StatusCode = status;
+						var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+						context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+						context.Response.Close();
+					}
+					catch (Exception)
+					{
+						return;
+					}
+				}
+			});
+		}
+
+		public string Host { get; private set; }
+
+		public void Dispose()
+		{
+			listener.Close();
 		}
 	}
 }

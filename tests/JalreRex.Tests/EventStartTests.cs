@@ -106,6 +106,16 @@ namespace JalreRex.Tests
 				phone.Tap(AppRun.Item(phone, "SCAN QR CODE"));
 				Assert.True(phone.WaitFor("<CaptureNormal>"));
 				Assert.Contains("table 7", File.ReadAllText(Path.Combine(server.Data, "logs.json")));
+
+				// The scanner reads the code twice before the page handles the first read.
+				phone.Back();
+				phone.Camera(null);
+				phone.Tap(AppRun.Item(phone, "SCAN QR CODE"));
+				var scanner = AppRun.Find<ZXing.Net.Mobile.Forms.ZXingScannerView>(phone).Single();
+				var read = new ZXing.Result(code, null, null, ZXing.BarcodeFormat.QR_CODE);
+				Android.Runtime.UiThread.Invoke(() => { scanner.RaiseScanResult(read); scanner.RaiseScanResult(read); });
+				Assert.True(phone.WaitFor("<CaptureNormal>"));
+				Assert.DoesNotContain(phone.Events, e => e.StartsWith("error:"));
 				Assert.Contains("/events/fest", File.ReadAllText(PATH.PROJECT));
 			}
 		}

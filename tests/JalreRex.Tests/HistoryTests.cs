@@ -67,7 +67,7 @@ namespace JalreRex.Tests
 				var user = JsonConvert.DeserializeObject<OAuthUser>(JsonConvert.DeserializeObject<OAuthResponse>(File.ReadAllText(PATH.AUTH)).user).Id;
 				var onServer = Item("EV2612103333", 3, user);
 				File.WriteAllText(Path.Combine(server.Data, "history.json"), JsonConvert.SerializeObject(new[] { onServer }));
-				SaveLocal(Item("EV2612091111", 4), Item("EV2612132222", 1));
+				SaveLocal(Item("EV2612091111", 4), Item("EV2612132222", 1), Item("EV2612134444", 1, Guid.NewGuid()));
 
 				phone.Tap(AppRun.Item(phone, "HISTORY"));
 				Assert.True(phone.WaitFor("Print Code : 3333"));
@@ -77,8 +77,10 @@ namespace JalreRex.Tests
 				var uploaded = File.ReadAllText(Path.Combine(server.Data, "history.json"));
 				Assert.Contains("EV2612132222", uploaded);
 				Assert.DoesNotContain("EV2612091111", uploaded);
+				Assert.DoesNotContain("EV2612134444", uploaded);
+				// The file keeps the item that wasn't sent and another user's item.
 				var saved = JsonConvert.DeserializeObject<List<HistoryItem>>(File.ReadAllText(PATH.HISTORY));
-				Assert.Equal(new[] { "EV2612103333", "EV2612132222" }, saved.Select(h => h.IdQr).OrderBy(c => c));
+				Assert.Equal(new[] { "EV2612091111", "EV2612103333", "EV2612132222", "EV2612134444" }, saved.Select(h => h.IdQr).OrderBy(c => c));
 			}
 		}
 
@@ -106,6 +108,11 @@ namespace JalreRex.Tests
 			Assert.Equal(new[] { "A", "B" }, mine.Select(h => h.IdQr));
 			Assert.All(mine, h => Assert.Equal(ana, h.IdUser));
 			Assert.Contains("00000000-0000-0000-0000-000000000000", File.ReadAllText(PATH.HISTORY));
+
+			// Adding an item keeps the others' items in the file.
+			JalreRexApp.LoginUser = null;
+			UiThread.Invoke(() => JalreRexApp.AddHistory(Item("D", 0))).Wait();
+			Assert.Equal(new[] { "A", "B", "C", "D" }, JsonConvert.DeserializeObject<List<HistoryItem>>(File.ReadAllText(PATH.HISTORY)).Select(h => h.IdQr).OrderBy(c => c));
 		}
 
 		[Fact]

@@ -43,6 +43,17 @@ namespace JalreRex.Tests
 				File.Delete(Path.Combine(server.Data, "sets.json"));
 				phone.Tap(AppRun.Item(phone, "<Print> Print"));
 				AppRun.Alert(phone, "alert: Sorry! | The image can't be found for printing");
+				using (var broken = new RawServer(500, "<html>Server Error</html>"))
+				{
+					CONSTANT.APISERVER = "http://" + broken.Host + "/";
+					phone.Tap(AppRun.Item(phone, "<Print> Print"));
+					AppRun.Alert(phone, "alert: Sorry! |  [OK]");
+					CONSTANT.APISERVER = "http://" + server.Host + "/";
+				}
+
+				Directory.Delete(Path.Combine(server.Data, "uploads"), true);
+				phone.Tap(AppRun.Item(phone, "<Save> Download"));
+				Assert.True(phone.WaitFor("toast: Fail to download your images"));
 			}
 		}
 
@@ -94,6 +105,15 @@ namespace JalreRex.Tests
 				var phone = AppRun.Start(server.Host);
 				Android.Runtime.UiThread.Invoke(() => JalreRexApp.OpenPhotoPage("fest", "XX0000000000"));
 				Assert.True(phone.WaitFor("Your image is not available yet"));
+
+				// A set whose main file name carries no code fails to load, and says so.
+				server.AddEvent("fest", "techfest", new[] { "a.png" });
+				foreach (var name in new[] { "a_[CLEAN].JPG", "x_main.JPG" })
+					AppRun.Picture(Path.Combine(server.Data, "uploads", "fest", name), 12, 18, SkiaSharp.SKColors.Blue, SkiaSharp.SKColors.Blue, SkiaSharp.SKEncodedImageFormat.Jpeg);
+				File.WriteAllText(Path.Combine(server.Data, "sets.json"), "[{\"IdProject\":\"fest\",\"Code\":\"EV1\",\"Clean\":\"fest/a_[CLEAN].JPG\",\"Main\":\"fest/x_main.JPG\"}]");
+				Android.Runtime.UiThread.Invoke(() => JalreRexApp.OpenPhotoPage("fest", "EV1"));
+				AppRun.Alert(phone, "alert: Oops!");
+				Assert.False(phone.ShownPage.IsBusy);
 			}
 		}
 	}

@@ -104,16 +104,64 @@ namespace JalreRex.Tests
 		}
 
 		[Fact]
-		public void LoadingOfflineClearsTheSavedEvents()
+		public void AFailedLoadDropsOnlyThatSavedEvent()
 		{
 			var phone = AppRun.Start("127.0.0.1:1");
 			Directory.CreateDirectory(PATH.DATA);
-			File.WriteAllText(PATH.PROJECT, JsonConvert.SerializeObject(new[] { Event("http://127.0.0.1:1/events/fest", 0, 1) }));
+			File.WriteAllText(PATH.PROJECT, JsonConvert.SerializeObject(new[] { Event("http://127.0.0.1:1/events/fest", 0, 1), Event("http://127.0.0.1:1/events/other", 0, 1) }));
 			JalreRexApp.Project = new JalreRexProject { Url = "http://127.0.0.1:1/events/fest" };
 			var loading = UiThread.Invoke(() => JalreRexApp.LoadProject());
 			AppRun.Alert(phone, "alert: You are offline!");
 			Assert.False(loading.GetAwaiter().GetResult());
-			Assert.Empty(OnUi(JalreRexApp.GetSavedProject));
+			Assert.Equal(new[] { "http://127.0.0.1:1/events/other" }, OnUi(JalreRexApp.GetSavedProject).Select(p => p.Url));
+
+			// A refusal with an empty body drops that event the same way.
+			using (var refusing = new RawServer(404, ""))
+			{
+				var url = "http://" + refusing.Host + "/events/gone";
+				File.WriteAllText(PATH.PROJECT, JsonConvert.SerializeObject(new[] { Event(url, 0, 1), Event("http://127.0.0.1:1/events/other", 0, 1) }));
+				JalreRexApp.Project = new JalreRexProject { Url = url };
+				Assert.False(OnUi(() => JalreRexApp.LoadProject()));
+				Assert.Equal(new[] { "http://127.0.0.1:1/events/other" }, OnUi(JalreRexApp.GetSavedProject).Select(p => p.Url));
+			}
+		}
+
+		[Fact]
+		public void AnUpdatedEventDownloadsItsTemplatesAgainAfterAnotherEvent()
+		{
+			using (var server = new EventServer())
+			{
+				server.AddEvent("old", "old", new[] { "frame.png" });
+				server.AddEvent("new", "new", new[] { "other.png" });
+				var newEvent = Path.Combine(server.Data, "new", "event.json");
+				File.WriteAllText(newEvent, File.ReadAllText(newEvent).Replace("\"LastUpdateDate\":\"2026-01-01", "\"LastUpdateDate\":\"2026-03-01"));
+				AppRun.Start(server.Host);
+				Assert.True(Load(server, "old"));
+				var oldEvent = Path.Combine(server.Data, "old", "event.json");
+				File.WriteAllText(oldEvent, File.ReadAllText(oldEvent).Replace("\"LastUpdateDate\":\"2026-01-01", "\"LastUpdateDate\":\"2026-02-01"));
+				AppRun.Picture(Path.Combine(server.Data, "old", "frame.png"), 12, 18, SkiaSharp.SKColors.Green, SkiaSharp.SKColors.Green);
+				Assert.True(Load(server, "new"));
+
+				Assert.True(Load(server, "old"));
+				AppRun.Pixels(JalreRexApp.TemplatePath.Single(), (6, 16, SkiaSharp.SKColors.Green));
+			}
+		}
+
+		[Fact]
+		public void ATimerStoppedAndStartedAgainKeepsTicking()
+		{
+			AppRun.Start("127.0.0.1:1");
+			int ticks = 0;
+			JalreRex.Shared.AppTimer timer = null;
+			UiThread.Invoke(() =>
+			{
+				timer = new JalreRex.Shared.AppTimer(TimeSpan.FromMilliseconds(100), () => ticks++);
+				timer.Start();
+				timer.Stop();
+				timer.Start();
+			});
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => System.Threading.Volatile.Read(ref ticks) >= 2, 3000));
+			UiThread.Invoke(() => timer.Stop());
 		}
 
 		[Fact]
@@ -129,6 +177,7 @@ namespace JalreRex.Tests
 			Assert.Equal(new[] { "abc.jpg" }, fo.GetFiles(dir, "abc", FILENAME_FILTER.StartWith));
 			Assert.Equal(new[] { "abc.jpg", "xabc.jpg" }, fo.GetFiles(dir, "abc", FILENAME_FILTER.Contains).OrderBy(f => f));
 			Assert.Empty(fo.GetFiles(Path.Combine(dir, "missing")));
+			Assert.Equal("", ((JalreRex.Droid.DependencyServices.FileOperations)fo).GetFileContain("abc", Path.Combine(dir, "missing")));
 		}
 	}
 }

@@ -34,6 +34,10 @@ namespace JalreRex.Tests
 				phone.Toggle(SwitchAfter(phone, "Facebook"));
 				phone.Toggle(SwitchAfter(phone, "Twitter"));
 				Assert.Contains("SAVE & SHARE", phone.Screen());
+				// The page shows again, as after the sign-in screens, with both still on.
+				var page = phone.ShownPage;
+				Android.Runtime.UiThread.Invoke(() => { page.SendDisappearing(); page.SendAppearing(); });
+				Assert.Contains("SAVE & SHARE", phone.Screen());
 				phone.Type(AppRun.Item(phone, "e.g. test@test.com"), "Guest@Example.com");
 				phone.Tap(AppRun.Item(phone, "SAVE & SHARE"));
 				Assert.True(phone.WaitFor("== YOUR PHOTOS =="));
@@ -68,6 +72,13 @@ namespace JalreRex.Tests
 				AppRun.Alert(phone, "alert: Oops! | Please type valid email address!");
 				Assert.False(Directory.Exists(PATH.FINAL));
 				Assert.Empty(JalreRexApp.GetSavedHistory().Result);
+
+				// A one-letter event name can't make an image code: the save says why and ends.
+				phone.Type(AppRun.Item(phone, "not-a-mail"), "");
+				JalreRexApp.CurrentProject.Project.Name = "E";
+				phone.Tap(AppRun.Item(phone, "SAVE IMAGE"));
+				AppRun.Alert(phone, "alert: Sorry!");
+				Assert.False(phone.ShownPage.IsBusy);
 			}
 			using (var server = new EventServer())
 			{

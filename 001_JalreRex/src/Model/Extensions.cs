@@ -16,6 +16,21 @@ namespace JalreRex.Model
 		}
 
 		/// <summary>
+		/// The server's error body; an empty one when the body is empty or not that JSON.
+		/// </summary>
+		public static HttpClientErrorResponse GetError(this HttpResponseMessage response)
+		{
+			try
+			{
+				return Newtonsoft.Json.JsonConvert.DeserializeObject<HttpClientErrorResponse>(response.GetResult()) ?? new HttpClientErrorResponse();
+			}
+			catch (Newtonsoft.Json.JsonException)
+			{
+				return new HttpClientErrorResponse();
+			}
+		}
+
+		/// <summary>
 		/// Saves the file into PATH.FINAL and returns its path, or "error". An empty Url is no
 		/// error and gives an empty path.
 		/// </summary>

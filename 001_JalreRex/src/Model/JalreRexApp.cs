@@ -92,10 +92,9 @@ namespace JalreRex.Model
         public static bool IsFromActivity { get; set; }
         public static int BoomerangFrames = 40;
         /// <summary>
-        /// Evaluated once at type initialization, when OS is probably still null, so the Android
-        /// value of 50 applies only if OS was set before first access.
+        /// Read on each use, so the Android value of 50 applies once MainActivity has set OS.
         /// </summary>
-        public static int BoomerangFrameRate = (OS == "android") ? 50 : 72;
+        public static int BoomerangFrameRate => (OS == "android") ? 50 : 72;
         public static bool IsAnimated = false;
         public static bool IsTimerMode { get; set; }
         public static string CameraDevice = "FRONT";
@@ -112,6 +111,8 @@ namespace JalreRex.Model
 
         public static string HashTag { get; internal set; }
         public static DateTime? LastTemplateDownloaded { get; set; }
+        // The project whose templates LastTemplateDownloaded dates.
+        static string lastTemplateProject;
         public static string SessionId { get; set; }
         public static List<Image> TemplateImages { get; set; }
 
@@ -206,27 +207,25 @@ namespace JalreRex.Model
             }
             var httpResponse = await Helpers.GetWebRequest(url, 20, true, true);
 
-            // A null response is treated as offline. The saved project list is cleared before the
-            // home page reloads it, so it shows no projects.
+            // A null response is treated as offline. Only this project is dropped from the saved
+            // list before the home page reloads it; the others stay.
             if (httpResponse == null)
             {
                 JalreRex.Views.HomePage.Instance.IsBusy = false;
-                DependencyService.Get<IFileOperations>().SaveStringToFile(PATH.PROJECT, "");
+                DependencyService.Get<IFileOperations>().SaveStringToFile(PATH.PROJECT, JsonConvert.SerializeObject((await GetSavedProject()).Where(p => p.Url.ToLower() != JalreRexApp.Project.Url.ToLower())));
                 await JalreRex.Views.HomePage.Instance.LoadProjects();
                 await JalreRex.Views.HomePage.Instance.DisplayAlert("You are offline!", "Please check your internet connection", "OK");
                 return false;
             }
 
-            // The error body must be JSON HttpClientErrorResponse; a non-JSON body throws from
-            // deserialization here.
+            // An empty or non-JSON error body gives no message.
             if (httpResponse.StatusCode != HttpStatusCode.OK)
             {
                 JalreRex.Views.HomePage.Instance.IsBusy = false;
-                var json = Extensions.GetResult(httpResponse);
-                var error = Newtonsoft.Json.JsonConvert.DeserializeObject<HttpClientErrorResponse>(json);
+                var error = httpResponse.GetError();
                 if (!string.IsNullOrEmpty(error.Message))
                     JalreRexApp.ShowMessage(error.Message, "Info!", true);
-                DependencyService.Get<IFileOperations>().SaveStringToFile(PATH.PROJECT, "");
+                DependencyService.Get<IFileOperations>().SaveStringToFile(PATH.PROJECT, JsonConvert.SerializeObject((await GetSavedProject()).Where(p => p.Url.ToLower() != JalreRexApp.Project.Url.ToLower())));
                 await JalreRex.Views.HomePage.Instance.LoadProjects();
 
                 return false;
@@ -257,6 +256,7 @@ namespace JalreRex.Model
             // so the caller loads again once the user returns.
             if (projectsTemplate.RequireLogin && (!JalreRexApp.AgreeTNC || JalreRexApp.LoginUser == null))
             {
+                JalreRex.Views.HomePage.Instance.IsBusy = false;
                 await JalreRexApp.Navigation.PushAsync(new TnCPage());
                 return false;
             }
@@ -270,10 +270,11 @@ namespace JalreRex.Model
             // Rebuilt on every call; stays empty unless a template file is found or downloaded,
             // since it is filled only from TemplatePath below.
             JalreRexApp.TemplateImages = new List<Image>();
-            // Downloads only when nothing has been downloaded in this process or the server
-            // reports a newer LastUpdateDate. Otherwise files already on disk are reused.
-            // LastTemplateDownloaded is a static property, so it resets when the app restarts.
-            if (!JalreRexApp.LastTemplateDownloaded.HasValue || (projectsTemplate.Project.LastUpdateDate > JalreRexApp.LastTemplateDownloaded))
+            // Downloads only when nothing has been downloaded in this process, the last download
+            // was another project's, or the server reports a newer LastUpdateDate. Otherwise files
+            // already on disk are reused. LastTemplateDownloaded is a static property, so it
+            // resets when the app restarts.
+            if (!JalreRexApp.LastTemplateDownloaded.HasValue || lastTemplateProject != projectsTemplate.Project.IdProject || (projectsTemplate.Project.LastUpdateDate > JalreRexApp.LastTemplateDownloaded))
             {
                 JalreRex.Views.HomePage.Instance.IsBusy = true;
                 foreach (var name in templateNames)
@@ -311,6 +312,7 @@ namespace JalreRex.Model
                 // Set only after every template succeeded; an "error" result returns early and
                 // leaves the old value, so the next call tries the download again.
                 JalreRexApp.LastTemplateDownloaded = projectsTemplate.Project.LastUpdateDate;
+                lastTemplateProject = projectsTemplate.Project.IdProject;
             }
             else
             {
@@ -373,12 +375,14 @@ namespace JalreRex.Model
                 {
                     var root = System.IO.Path.Combine(PATH.DATA, projectsTemplate.Project.IdProject, "stickers");
                     var url2 = String.Format("{0}://{1}/uploads/projects/{2}/{3}", uri.Scheme, uri.Authority, projectsTemplate.Project.IdProject, sticker);
-                    // No "error" check or try here, so a failed sticker adds whatever
-                    // SaveFileFromStreamAsync returned, or its exception ends the load.
-                    JalreRexApp.StickerPath.Add(await fo.SaveFileFromStreamAsync(url2, root, sticker));
+                    // A failed sticker is skipped; an exception still ends the load.
+                    var result = await fo.SaveFileFromStreamAsync(url2, root, sticker);
+                    if (result != "error")
+                        JalreRexApp.StickerPath.Add(result);
                 }
 
                 JalreRexApp.LastTemplateDownloaded = projectsTemplate.Project.LastUpdateDate;
+                lastTemplateProject = projectsTemplate.Project.IdProject;
                 if (JalreRexApp.TemplatePath.Count == 0)
                 {
                     JalreRexApp.ShowMessage("Template not uploaded!", "No Template", true);
@@ -432,7 +436,7 @@ namespace JalreRex.Model
                 existing.Add(history);
             }
 
-            SaveHistories(existing);
+            SaveHistories(await WithOthersHistory(existing));
         }
 
         /// <summary>
@@ -502,9 +506,9 @@ namespace JalreRex.Model
                     }
                 }
 
-                // The file is overwritten with server plus uploaded items, which is why it is
-                // written only after the upload succeeds.
-                JalreRexApp.SaveHistories(allhistories);
+                // The file is rewritten with server plus uploaded items, and the stored items
+                // that are not this user's, only after the upload succeeds.
+                JalreRexApp.SaveHistories(await WithOthersHistory(allhistories));
 
                 return result.StatusCode;
             }
@@ -514,6 +518,24 @@ namespace JalreRex.Model
             }
         }
 
+
+        /// <summary>
+        /// Adds to the list the stored items it doesn't hold and that are not the logged-in
+        /// user's: other users' items and anonymous ones not taken over, so saving loses none.
+        /// </summary>
+        static async Task<List<HistoryItem>> WithOthersHistory(List<HistoryItem> histories)
+        {
+            List<HistoryItem> stored = null;
+            try
+            {
+                stored = JsonConvert.DeserializeObject<List<HistoryItem>>(await DependencyService.Get<IFileOperations>().ReadFile(PATH.HISTORY));
+            }
+            catch (Exception ex)
+            {
+            }
+            var user = JalreRexApp.LoginUser == null ? default(Guid) : JalreRexApp.LoginUser.Id;
+            return histories.Concat((stored ?? new List<HistoryItem>()).Where(p => p.IdUser != user && !histories.Any(h => h.IdQr == p.IdQr && h.IsPrivate == p.IsPrivate))).ToList();
+        }
 
         public static void SaveHistories(List<HistoryItem> histories)
         {

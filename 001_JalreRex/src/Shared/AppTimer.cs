@@ -27,13 +27,13 @@ namespace JalreRex.Shared
 			this.IsRunning = true;
 
 			// Each Start keeps the token it began with, so once Stop swaps in a new source, only
-			// ticks from earlier starts see cancellation and end.
+			// ticks from earlier starts see cancellation and end. Stop has already cleared
+			// IsRunning, and a later Start has set it again, so an ending tick leaves it alone.
 			var cts = this.cancellation; // safe copy
 			Device.StartTimer(this.timespan, () =>
 				{
 					if (cts.IsCancellationRequested)
 					{
-						this.IsRunning = false;
 						return false;
 					}
 

@@ -64,7 +64,7 @@ namespace JalreRex.Shared
 			case GestureStatus.Running:
 				counter ++;
 				// Panning is ignored while a pinch is marked active. The flag clears after more
-				// than 20 pan updates, counted since construction, so pinch fingers don't also
+				// than 20 pan updates, counted since the pinch started, so pinch fingers don't also
 				// drag the image.
 				if (IsZooming) {
 					if (counter > 20)
@@ -89,6 +89,7 @@ namespace JalreRex.Shared
 			switch (e.Status) {
 			case GestureStatus.Started:
 				IsZooming = true;
+				counter = 0;
 				startScale = Content.Scale;
 				Content.AnchorX = e.ScaleOrigin.X;
 				Content.AnchorY = e.ScaleOrigin.Y;

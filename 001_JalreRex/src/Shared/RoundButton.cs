@@ -67,6 +67,8 @@ namespace JalreRex.Shared {
 					TextColor = CONSTANT.MAINCOLOR,
 					FontSize = lblFntSize
 				});
+			} else {
+				this.Children.Add (btn_frame);
 			}
 
 		}

@@ -30,8 +30,8 @@ namespace JalreRex.Shared
 				var image = await fc.Content.ReadAsByteArrayAsync ();
 				// The bytes are always uploaded as JPEG, whatever the file holds.
 				var tweet = await context.UploadMediaAsync (image, "image/jpeg", "tweet_image");
-				// The tweet text is empty; the caption argument is never used.
-				var status = await context.TweetAsync ("", new ulong[] { tweet.MediaID });
+				// The caption is the tweet text.
+				var status = await context.TweetAsync (caption, new ulong[] { tweet.MediaID });
 				// A null status gives no toast and no error message.
 				if(status!=null){
 					DependencyService.Get<INotificationHandler>().MakeToast("Image shared to twitter");

@@ -44,14 +44,15 @@ namespace JalreRex.Views
 			Content = rootPanel;
 			zxing.IsScanning = true;
 
+			var view = zxing;
 			Device.StartTimer(
 				new TimeSpan(0, 0, 0, 3),
 				() =>
 				{
-					// The timer is never stopped; once a result clears the view it keeps ticking
-					// every 3 seconds and skips the work.
-					if(zxing==null)
-						return true;
+					// The timer ends once a result clears the view or a later appearance
+					// builds a new one.
+					if(zxing!=view)
+						return false;
 
 					if (zxing.IsScanning)
 					{
@@ -70,6 +71,8 @@ namespace JalreRex.Views
 					{
 						// Analysis stops and the field is cleared before handling, so a second
 						// read of the same code is ignored.
+						if (zxing == null)
+							return;
 						zxing.IsAnalyzing = false;
 						zxing.IsScanning = false;
 						zxing.IsVisible = false;

@@ -117,7 +117,16 @@ namespace JalreRex.Views
 					timer.Stop();
 					lb_processing.Text ="Resizing images...";
 					this.IsBusy=true;
-					OpenPrintPage();
+					try
+					{
+						await OpenPrintPage();
+					}
+					catch (Exception ex)
+					{
+						ShowToolbars ();
+						this.IsBusy = false;
+						await DisplayAlert ("Sorry!", ex.Message, "OK");
+					}
 
 				}else{
 					if (JalreRexApp.OS == "android") {

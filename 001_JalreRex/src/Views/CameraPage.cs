@@ -554,6 +554,7 @@ namespace JalreRex.Views
             }
             catch (Exception ex)
             {
+                DisplayAlert("info", ex.Message, "OK");
             }
         }
 
@@ -602,7 +603,7 @@ namespace JalreRex.Views
 
         private void CheckActiveMode()
         {
-            btn_menuSquare.SetActive(JalreRexApp.IsSquareMode);
+            btn_menuSquare?.SetActive(JalreRexApp.IsSquareMode);
             btn_menuTimer.SetActive(JalreRexApp.IsTimerMode);
             btn_menuBoomerang.SetActive(JalreRexApp.CaptureMode == "BOOMERANG");
         }
@@ -712,6 +713,7 @@ namespace JalreRex.Views
                 timer.Stop();
                 if (JalreRexApp.CaptureMode == "BOOMERANG")
                 {
+                    btn_capture.IsEnabled = true;
                     co.TakeBoomerangPicture();
                 }
                 else

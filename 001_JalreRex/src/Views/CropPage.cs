@@ -155,7 +155,7 @@ namespace JalreRex.Views
                 // The four white strips outline the frame rectangle borderWidth (1) thick. For
                 // img_x 20, img_w 300, the right strip starts at 319 and the top strip spans
                 // 20..320.
-                rl.Children.Add(sl_borderL, Constraint.Constant(0), Constraint.Constant(img_y), Constraint.Constant(img_x+borderWidth), Constraint.Constant(img_h));
+                rl.Children.Add(sl_borderL, Constraint.Constant(0), Constraint.Constant(0), Constraint.Constant(img_x+borderWidth), Constraint.Constant(img_h));
                 rl.Children.Add(sl_borderT, Constraint.Constant(img_x), Constraint.Constant(0), Constraint.Constant(img_w), Constraint.Constant(borderWidth));
                 rl.Children.Add(sl_borderR, Constraint.Constant(img_w+img_x-borderWidth), Constraint.Constant(0), Constraint.Constant(img_x+borderWidth), Constraint.Constant(img_h));
                 // The bottom strip starts one unit above the frame's bottom edge and reaches the
@@ -268,7 +268,7 @@ namespace JalreRex.Views
             }
             catch (Exception ex)
             {
-                
+                DisplayAlert("Oops!", ex.Message, "OK");
             }
         }
 

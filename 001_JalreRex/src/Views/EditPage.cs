@@ -140,7 +140,8 @@ namespace JalreRex.Views
 					btn_sticker.SetEnabled(false);
 					return;
 				}
-				txt_container.IsEnabled = false;
+				if (txt_container != null)
+					txt_container.IsEnabled = false;
 				grid_textinput.IsVisible = false;
 				btn_paint.SetEnabled(true);
 				btn_sticker.SetEnabled(true);
@@ -689,20 +690,8 @@ namespace JalreRex.Views
 		private void UpdateLayoutOrder() {
 			if (JalreRexApp.IsSquareMode)
 			{
-				// In square mode the hint here is re-added with no X or Y, at parent width and a
-				// height of parent height minus width.
-				rl_mainlayout.Children.Remove(sl_square);
-				rl_mainlayout.Children.Add(sl_square,
-											null,
-											null,
-											Constraint.RelativeToParent((RelativeLayout p) =>
-											{
-												return p.Width;
-											}),
-											Constraint.RelativeToParent((RelativeLayout p) =>
-											{
-												return (p.Height - p.Width);
-											}));
+				// In square mode the hint is raised, keeping the area computed at setup.
+				rl_mainlayout.RaiseChild(sl_square);
 			}
 
 			rl_mainlayout.Children.Remove(grid_sticker);

@@ -89,13 +89,12 @@ namespace JalreRex.Views
 					{
 						var strsPrintCode = Path.GetFileNameWithoutExtension(his.FileName).Split('_');
 						// Takes the second-to-last '_'-separated part of the file name without its
-						// extension, e.g. "a_b_12345678_x.jpg" gives "12345678". A name with no
-						// '_' throws here, and the catch below then leaves the page without a
-						// list.
-						var strPrintCode = strsPrintCode[strsPrintCode.Length - 2];
-						// Only the last four characters are shown, e.g. "12345678" becomes "5678".
-						// A part shorter than four characters throws.
-						strPrintLabel = strPrintCode.Substring(strPrintCode.Length - 4, 4);
+						// extension, e.g. "a_b_12345678_x.jpg" gives "12345678"; a name with no
+						// '_' has none.
+						var strPrintCode = strsPrintCode.Length > 1 ? strsPrintCode[strsPrintCode.Length - 2] : "";
+						// Only the last four characters are shown, e.g. "12345678" becomes "5678";
+						// a shorter part shows whole.
+						strPrintLabel = strPrintCode.Length > 4 ? strPrintCode.Substring(strPrintCode.Length - 4, 4) : strPrintCode;
 					}
 
 					//clicked on stlprojectBox
@@ -137,11 +136,12 @@ namespace JalreRex.Views
 				SetView(scrollView);
 				IsBusy = false;
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-				// On any failure only the busy state is cleared. The view keeps whatever was shown
-				// before.
+				// On any failure the busy state is cleared and the error shown. The view keeps
+				// whatever was shown before.
 				IsBusy = false;
+				await DisplayAlert("Oops!", ex.Message, "OK");
 			}
 
 		}

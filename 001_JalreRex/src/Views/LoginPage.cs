@@ -64,9 +64,9 @@ namespace JalreRex.Views
 
                 if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 {
-                    // On 401 the body is parsed for error_description; a body that is not that
-                    // JSON would throw here.
-                    await DisplayAlert("Failed!", "Sorry we can't authenticate you, please contact info@snapstudio.example. \nReason:" + JsonConvert.DeserializeObject<HttpClientErrorResponse>(response.GetResult()).error_description, "OK");
+                    // On 401 the body is parsed for error_description; an empty or non-JSON body
+                    // gives no reason.
+                    await DisplayAlert("Failed!", "Sorry we can't authenticate you, please contact info@snapstudio.example. \nReason:" + response.GetError().error_description, "OK");
                     return;
                 }
                 else if (response.StatusCode != System.Net.HttpStatusCode.OK)

@@ -72,8 +72,8 @@ namespace JalreRex.Views
               VerticalOptions = LayoutOptions.Center,
             };
 
-            // The dim backdrop and the popup are added again on every open without clearing the
-            // layer, so each open stacks another copy over the earlier ones.
+            // The layer is cleared first, so each open shows one backdrop and one popup.
+            rl_main.Children.Clear();
             rl_main.Children.Add(BGtransparant, null, null, Constraint.RelativeToParent((p => { return p.Width; })), Constraint.RelativeToParent((p => { return p.Height; })));
             rl_main.Children.Add(popup, null, null, Constraint.RelativeToParent((p => { return p.Width; })), Constraint.RelativeToParent((p => { return p.Height; })));
             rl_main.IsVisible = true;
@@ -90,7 +90,10 @@ namespace JalreRex.Views
                 IsBusy = true;
                 var res = await Extensions.DownloadFile((DataPath)s, true);
                 IsBusy = false;
-                DependencyService.Get<INotificationHandler>().MakeToast("Image has been saved to your gallery");
+                if (res != "error")
+                    DependencyService.Get<INotificationHandler>().MakeToast("Image has been saved to your gallery");
+                else
+                    DependencyService.Get<INotificationHandler>().MakeToast("Fail to download your images, make sure your internet connection is available.", NotificationType.Warning);
             });
             BackCommand = new Command((e) => {
                 JalreRexApp.IsFromActivity = false;
@@ -134,7 +137,10 @@ namespace JalreRex.Views
                 string dummy = "";
                 dummy =await Extensions.DownloadFile(data.Video,true);
 
-                await share.ShareViaIntent(dummy, null, true);
+                if (dummy != "error")
+                    await share.ShareViaIntent(dummy, null, true);
+                else
+                    DependencyService.Get<INotificationHandler>().MakeToast("Fail to download your images, make sure your internet connection is available.", NotificationType.Warning);
                 IsBusy = false;
             });
 
@@ -159,7 +165,10 @@ namespace JalreRex.Views
                     dummy = dataPath.Url;
                 }
 
-                await share.ShareViaIntent(dummy, null, true);
+                if (dummy != "error")
+                    await share.ShareViaIntent(dummy, null, true);
+                else
+                    DependencyService.Get<INotificationHandler>().MakeToast("Fail to download your images, make sure your internet connection is available.", NotificationType.Warning);
                 IsBusy = false;
             });
 
@@ -227,8 +236,7 @@ namespace JalreRex.Views
                     IsBusy = false;
 
                     // Only exactly 200 counts as sent. Any other status shows the server's error
-                    // message, which assumes the body parses as HttpClientErrorResponse; a parse
-                    // failure is swallowed by the catch below.
+                    // message, empty when the body is not HttpClientErrorResponse.
                     if (response != null && (int)response.StatusCode == 200)
                     {
                         DependencyService.Get<INotificationHandler>().MakeToast(MESSAGE.BODY_EMAIL_SENT);
@@ -244,12 +252,13 @@ namespace JalreRex.Views
 
 
                     if ((int)response.StatusCode != 200)
-                        await DisplayAlert("Oops!", JsonConvert.DeserializeObject<HttpClientErrorResponse>(response.GetResult()).Message, "OK");
+                        await DisplayAlert("Oops!", response.GetError().Message, "OK");
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    
+                    IsBusy = false;
+                    await DisplayAlert("Oops!", ex.Message, "OK");
                 }
 
             });
@@ -277,7 +286,7 @@ namespace JalreRex.Views
                 }
                 if ((int)res.StatusCode != 200)
                 {
-                    await DisplayAlert("Sorry!", JsonConvert.DeserializeObject<HttpClientErrorResponse>(res.GetResult()).Message, "OK");
+                    await DisplayAlert("Sorry!", res.GetError().Message, "OK");
                 }
                 if ((int)res.StatusCode == 200)
                     await DisplayAlert("Success!", "Please take your photo at print station", "OK");
@@ -426,7 +435,7 @@ namespace JalreRex.Views
                 }
                 // data.Video is dereferenced without a null check, so the response is expected to
                 // always carry a Video object and leave only its Url empty when there is no video.
-                // A null Video throws, and the outer catch ends the load without showing anything.
+                // A null Video throws, and the outer catch ends the load with an alert.
                 if (!string.IsNullOrEmpty(data.Video.Url))
                 {
                     // The video is fetched to a local path before the viewer is created, because
@@ -472,8 +481,7 @@ namespace JalreRex.Views
                         // grid order stays the same between loads.
                         var otherImages = data.Images.Where(p => !Path.GetFileName(p.Filename).Contains("main")).OrderBy(p => Path.GetFileName(p.Filename));
                         // With two or more secondary photos they are laid out two per row. With
-                        // exactly one it is shown centred. If every image is a "main" file,
-                        // FirstOrDefault returns null and the next branch throws.
+                        // exactly one it is shown centred, and with none only the main file shows.
                         if (otherImages.Count() > 1)
                         {
                             foreach (var item in otherImages)
@@ -508,7 +516,7 @@ namespace JalreRex.Views
                                 no++;
                             }
                         }
-                        else
+                        else if (otherImages.Any())
                         {
                             var img = otherImages.FirstOrDefault();
                             var gambar1 = new ImageViewer(img.Url.Contains("http") ? img.Url : (JalreRexApp.IsUseHttps ? "https://www." : "http://") + img.Url, showButton: false, isPIP: IsJalreRex && JalreRexApp.CurrentProject.IsPrint, dataPath: img, TappedCommand: TappedCommand, ShareCommand: ShareCommand, PrintCommand: PrintCommand, EmailCommand: EmailAllCommand, disableResponsive: false)
@@ -646,9 +654,10 @@ namespace JalreRex.Views
                 SetView(gv);
                 IsBusy = false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                IsBusy = false;
+                await DisplayAlert("Oops!", ex.Message, "OK");
             }
            
         }

@@ -237,16 +237,17 @@ namespace JalreRex.Views
 	                if (HistoryItem == null)//new image
 	                {
 	                    // The code prefix is the first two letters of the project name,
-	                    // upper-cased. The project name must therefore be at least two characters
-	                    // long, or Substring throws and the catch below returns false.
-	                    var idx = JalreRexApp.CurrentProject.Project.Name.Substring(0, 2).ToUpper();
+	                    // upper-cased, with '_' made '-' since file names split on '_'. The project
+	                    // name must therefore be at least two characters long, or Substring throws
+	                    // and the catch below reports it.
+	                    var idx = JalreRexApp.CurrentProject.Project.Name.Substring(0, 2).ToUpper().Replace('_', '-');
 	                    // The image code is built from the two-letter prefix, the UTC date as
 	                    // yyMMdd (six digits) and whatever GetRandomNumber(4, "") returns. The
 	                    // same code is used in both file names, the history row, the upload and
 	                    // BarcodeUrl.
 	                    Imagecode = idx + DateTime.UtcNow.ToString("yyMMdd") + Helpers.GetRandomNumber(4, "");
-	                    filelocalpath = string.Format("/JalreRex_{0}_{1}_main.JPG", DateTime.UtcNow.ToString("yyMMddhhmmss"), Imagecode);
-	                    filelocalpathclean = string.Format("/JalreRex_{0}_{1}_[CLEAN].JPG", DateTime.UtcNow.ToString("yyMMddhhmmss"), Imagecode);
+	                    filelocalpath = string.Format("/JalreRex_{0}_{1}_main.JPG", DateTime.UtcNow.ToString("yyMMddHHmmss"), Imagecode);
+	                    filelocalpathclean = string.Format("/JalreRex_{0}_{1}_[CLEAN].JPG", DateTime.UtcNow.ToString("yyMMddHHmmss"), Imagecode);
 	                    JalreRexApp.ResultPath = PATH.FINAL + filelocalpath;
 	                    JalreRexApp.ResultPathClean = PATH.FINAL + filelocalpathclean;
 	                }
@@ -397,8 +398,10 @@ namespace JalreRex.Views
 	                #endregion
 	
 	            }
-	            catch (Exception)
+	            catch (Exception ex)
 	            {
+	                IsBusy = false;
+	                await DisplayAlert("Sorry!", ex.Message, "OK");
 	                return false;
 	            }
 	        }
@@ -527,9 +530,10 @@ namespace JalreRex.Views
 	            // The layout is built again every time the page appears, and it replaces the
 	            // controls and their handlers.
 	            SetLayout();
-	            // Setting IsToggled to true raises Toggled, which flips isFb or isTwitter to true
-	            // and calls the authorize method. Leaving it false raises nothing and keeps the
-	            // flag false.
+	            // The new switches start off, and so do their flags. Setting IsToggled to true
+	            // raises Toggled, which flips isFb or isTwitter to true and calls the authorize
+	            // method. Leaving it false raises nothing and keeps the flag false.
+	            isFb = isTwitter = false;
 	            sw_sharefb.IsToggled = share.IsFBAuthorized();
 	            sw_sharetwitter.IsToggled = share.IsTwitterAuthorized();
 	            // The preview shows the temporary result, the same file later copied over the main

@@ -120,8 +120,7 @@ namespace JalreRex.Views
 					{
 						if (inviteResponse.StatusCode != System.Net.HttpStatusCode.OK)
 						{
-							var rs = inviteResponse.GetResult();
-							var err = JsonConvert.DeserializeObject<HttpClientErrorResponse>(rs);
+							var err = inviteResponse.GetError();
 							await DisplayAlert("Failed!", err.Message, "OK");
 							return;
 						}

@@ -170,7 +170,7 @@ namespace JalreRex.Views
 				Margin = new Thickness(0, 20),
 				Command = new Command(async () =>
 				{
-					if (!string.IsNullOrEmpty(e_currentpassword.Text))
+					if (!string.IsNullOrEmpty(e_currentpassword.Text) || !string.IsNullOrEmpty(e_newpassword.Text))
 					{
 						if (string.IsNullOrEmpty(e_newpassword.Text))
 						{
@@ -216,10 +216,14 @@ namespace JalreRex.Views
 						{
 							if (inviteResponse.StatusCode != System.Net.HttpStatusCode.OK)
 							{
-								await DisplayAlert("Info!", "Sorry, " + JsonConvert.DeserializeObject<HttpClientErrorResponse>(inviteResponse.GetResult()).Message, "Ok");
+								await DisplayAlert("Info!", "Sorry, " + inviteResponse.GetError().Message, "Ok");
 							}
 							else
 							{
+								oldFisrtname = JalreRexApp.LoginUser.FirstName = e_name.Text;
+								oldLastName = JalreRexApp.LoginUser.LastName = e_lastname.Text;
+								JalreRexApp.AuthData.user = JsonConvert.SerializeObject(JalreRexApp.LoginUser);
+								DependencyService.Get<IFileOperations>().SaveStringToFile(PATH.AUTH, JsonConvert.SerializeObject(JalreRexApp.AuthData));
 								if (String.IsNullOrEmpty(e_server.Text))
 								{
 									CONSTANT.DOMAIN = "printhost.example";

@@ -48,6 +48,8 @@ namespace JalreRex.Droid.CustomRenderer
 		{
 			isBoomerang = isboomerang;
 			stoped = false;
+			img_idx = 0;
+			increase = true;
 			ClearImgAnim ();
 			foreach (string filepath in frames) {
 				imgs.Add (BitmapFactory.DecodeFile (filepath));
@@ -93,11 +95,11 @@ namespace JalreRex.Droid.CustomRenderer
 		}
 
 		/// <summary>
-		/// Disposes every frame. _currentBitmap may still point at one, and OnDraw skips it by
-		/// checking IsRecycled.
+		/// Disposes every frame and drops _currentBitmap, so OnDraw draws none of them.
 		/// </summary>
 		private void ClearImgAnim ()
 		{
+			_currentBitmap = null;
 			foreach (Bitmap img in imgs) {
 				img.Dispose ();
 			}
@@ -180,7 +182,7 @@ namespace JalreRex.Droid.CustomRenderer
 
 			base.OnDraw(canvas);
 
-			canvas.DrawBitmap (_currentBitmap, null, new RectF((float)x, (float)y, (float)w, (float)h), null);
+			canvas.DrawBitmap (_currentBitmap, null, new RectF((float)x, (float)y, (float)(x + w), (float)(y + h)), null);
 		}
 
 		bool stoped;

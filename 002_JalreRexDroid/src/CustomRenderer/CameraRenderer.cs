@@ -117,11 +117,12 @@ namespace JalreRex.Droid.CustomRenderer
 
                 double h = OptimalImageSize.Height * Scale;
 
-                // If the scaled preview is shorter than the target, it is stretched to the target
-                // height; the width is unchanged because Scale is reused.
+                // If the scaled preview is shorter than the target, it is scaled to the target
+                // height instead, and the width follows.
                 if (h < TargetLayout.Height)
                 {
                     h = TargetLayout.Height;
+                    Scale = (double)TargetLayout.Height / OptimalImageSize.Height;
                     w = Scale * OptimalImageSize.Width;
                 }
 
@@ -132,7 +133,7 @@ namespace JalreRex.Droid.CustomRenderer
             }
             catch (System.Exception ex)
             {
-
+                JalreRexApp.ShowMessage(ex.Message);
             }
         }
 
@@ -173,6 +174,9 @@ namespace JalreRex.Droid.CustomRenderer
 
         private void InitCamera(SurfaceTexture surface, int width, int height)
         {
+            // The camera was released when the surface was last destroyed.
+            if (camera == null)
+                camera = Camera.Open((int) cameraType);
             surfaceTexture = surface;
             camera.SetPreviewTexture(surface);
 
@@ -181,7 +185,7 @@ namespace JalreRex.Droid.CustomRenderer
 
         /// <summary>
         /// The preview callback is cleared and the preview stopped before Release; afterwards
-        /// camera is null and every other method that dereferences it will throw.
+        /// camera is null until the surface is available again.
         /// </summary>
         public void StopCamera()
         {
@@ -310,6 +314,8 @@ namespace JalreRex.Droid.CustomRenderer
             int msh = MeasureSpec.MakeMeasureSpec(b - t,
                     MeasureSpecMode.Exactly);
 
+            if (view == null)
+                return;
             view.Measure(msw, msh);
             view.Layout(0, 0, r - l, b - t);
         }

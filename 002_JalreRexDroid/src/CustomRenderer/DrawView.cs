@@ -55,9 +55,11 @@ namespace JalreRex.Droid.CustomRenderer
         {
             if (CanvasBitmap != null)
             {
-                // A fresh bitmap of the same size empties it; before the first size change there
-                // is nothing to clear.
+                // A fresh bitmap of the same size empties it, and the old one is recycled; before
+                // the first size change there is nothing to clear.
+                var old = CanvasBitmap;
                 CanvasBitmap = Bitmap.CreateBitmap(CanvasBitmap.Width, CanvasBitmap.Height, Bitmap.Config.Argb8888);
+                old.Recycle();
                 DrawCanvas = new Canvas(CanvasBitmap);
                 Invalidate();
             }

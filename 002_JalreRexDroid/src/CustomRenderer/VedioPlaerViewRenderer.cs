@@ -25,6 +25,11 @@ namespace JalreRex.Droid.CustomRenderer
         protected override void OnElementChanged(ElementChangedEventArgs<VideoPlayerView> e)
         {
             base.OnElementChanged(e);
+            // Detaching starts nothing; a new element replaces the old view.
+            if (e.NewElement == null)
+                return;
+            if (this.view != null)
+                RemoveView(this.view);
             var activity = this.Context as Android.App.Activity;
 
             var view = activity.LayoutInflater.Inflate(Resource.Layout.VideoLayout, this, false);
@@ -34,9 +39,8 @@ namespace JalreRex.Droid.CustomRenderer
             AddView(this.view);
            
             videoView = this.FindViewById<VideoView>(Resource.Id.video_player_view);
-            // Source comes from the new element or, when detaching, the old one; a null source
-            // fails in Uri.Parse.
-            Source = (e.NewElement ?? e.OldElement).VideoSource;
+            // A null source fails in Uri.Parse.
+            Source = e.NewElement.VideoSource;
             var uri = Android.Net.Uri.Parse(Source);
             videoView.SetVideoURI(uri);
             // The surface is put on top so the video is not hidden behind the window.

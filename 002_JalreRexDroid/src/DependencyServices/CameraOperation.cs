@@ -39,11 +39,11 @@ namespace JalreRex.Droid.DependencyServices
 
         public bool IsFlashOn()
         {
-			// Returns true whenever a renderer instance exists.
+			// True when the renderer's camera has the torch on.
 			if (CameraRenderer1.Instance == null)
 				return false;
 
-			return true;
+			return CameraRenderer1.Instance.camera?.GetParameters().FlashMode == "torch";
         }
 
         public void StartCamera()

@@ -46,12 +46,6 @@ namespace JalreRex.Droid.DependencyServices
 
 			var filePath = System.IO.Path.Combine(folder.Path, filename);
 
-			if (File.Exists (filePath))
-				File.Delete (filePath) ;
-  
-        
-
-
             using (HttpClient client = new HttpClient())
             {
                 var st = await client.GetByteArrayAsync(imageurl);
@@ -59,6 +53,10 @@ namespace JalreRex.Droid.DependencyServices
 				if (st == null || st.Length == 0) {
 					return "error";
 				}
+
+				// The saved file is replaced only once the new one has arrived.
+				if (File.Exists (filePath))
+					File.Delete (filePath) ;
 
 
                 try
@@ -241,7 +239,7 @@ namespace JalreRex.Droid.DependencyServices
 		{
 			// Case-insensitive substring match. Returns the first matching name, or "" when none
 			// match.
-			var file = new Java.IO.File(dir).ListFiles ().Where (p => p.Name.ToLower().Contains (key.ToLower ())).FirstOrDefault();
+			var file = (new Java.IO.File(dir).ListFiles () ?? new Java.IO.File[0]).Where (p => p.Name.ToLower().Contains (key.ToLower ())).FirstOrDefault();
 			if (file != null)
 				return file.Name;
 

@@ -112,13 +112,13 @@ namespace JalreRex.Droid.DependencyServices
 	{
 		public void OnCancel()
 		{
-			Toast.MakeText (Forms.Context, "cancel", ToastLength.Short);
+			Toast.MakeText (Forms.Context, "cancel", ToastLength.Short).Show ();
 		}
 
 
 		public void OnError(FacebookException error)
 		{
-			Toast.MakeText (Forms.Context, "Error" + error.Message, ToastLength.Short);
+			Toast.MakeText (Forms.Context, "Error" + error.Message, ToastLength.Short).Show ();
 
 		}
 
@@ -127,7 +127,7 @@ namespace JalreRex.Droid.DependencyServices
 		{
 			var accessToken = AccessToken.CurrentAccessToken;
 
-			Toast.MakeText (Forms.Context, "success" + result.ToString(), ToastLength.Short);
+			Toast.MakeText (Forms.Context, "success" + result.ToString(), ToastLength.Short).Show ();
 		}
 	}
 }
