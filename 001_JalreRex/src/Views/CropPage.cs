@@ -39,12 +39,10 @@ namespace JalreRex.Views
             try
             {
                 double img_x ;
-                double img_y ;
                 double img_w ;
                 double img_h ;
 
                 img_x = JalreRexApp.ImageSize.X;
-                img_y = JalreRexApp.ImageSize.Y;
                 img_w = JalreRexApp.ImageSize.W;
                 img_h = JalreRexApp.ImageSize.H;
 
