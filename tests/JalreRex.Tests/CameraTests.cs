@@ -143,10 +143,10 @@ namespace JalreRex.Tests
 			using (var server = new EventServer())
 			{
 				OpenCamera(server);
-				var fit = typeof(CameraRenderer1).GetMethod("CalculateLayoutProportional", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-				var wide = (Android.Util.Size)fit.Invoke(CameraRenderer1.Instance, new object[] { 1200, 1800, 1080, 1700 });
+				var fit = typeof(CameraRenderer).GetMethod("CalculateLayoutProportional", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				var wide = (Android.Util.Size)fit.Invoke(CameraRenderer.Instance, new object[] { 1200, 1800, 1080, 1700 });
 				Assert.Equal((1080, 1620), (wide.Width, wide.Height));
-				var tall = (Android.Util.Size)fit.Invoke(CameraRenderer1.Instance, new object[] { 1200, 1800, 1080, 1500 });
+				var tall = (Android.Util.Size)fit.Invoke(CameraRenderer.Instance, new object[] { 1200, 1800, 1080, 1500 });
 				Assert.Equal((1000, 1500), (tall.Width, tall.Height));
 			}
 		}

@@ -49,7 +49,7 @@ namespace JalreRex.Tests
 			AppRun.Start("127.0.0.1:1");
 			JalreRexApp.ImageSize = new ImageSize { W = 100, H = 150 };
 			var frames = Enumerable.Range(1, 3).Select(i => AppRun.Picture(Path.Combine(PATH.TEMP, "f" + i + ".png"), i, 1, SKColors.Red, SKColors.Red)).ToList();
-			var type = typeof(CameraRenderer1).Assembly.GetType("JalreRex.Droid.CustomRenderer.AndroidCanvasView");
+			var type = typeof(CameraRenderer).Assembly.GetType("JalreRex.Droid.CustomRenderer.AndroidCanvasView");
 			var order = UiThread.Invoke(() =>
 			{
 				var view = Activator.CreateInstance(type, new object[] { Android.App.Activity.Current });

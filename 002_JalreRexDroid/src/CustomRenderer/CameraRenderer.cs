@@ -20,7 +20,7 @@ using Size = Android.Util.Size;
 using Point = Xamarin.Forms.Point;
 using Path = System.IO.Path;
 
-[assembly: ExportRenderer(typeof(JalreRex.Views.CameraPage), typeof(JalreRex.Droid.CustomRenderer.CameraRenderer1))]
+[assembly: ExportRenderer(typeof(JalreRex.Views.CameraPage), typeof(JalreRex.Droid.CustomRenderer.CameraRenderer))]
 
 namespace JalreRex.Droid.CustomRenderer
 {
@@ -29,7 +29,7 @@ namespace JalreRex.Droid.CustomRenderer
     /// TextureView and captures frames by copying the texture's bitmap rather than using the
     /// picture callback.
     /// </summary>
-    public class CameraRenderer1 : PageRenderer, TextureView.ISurfaceTextureListener, Camera.IAutoFocusCallback
+    public class CameraRenderer : PageRenderer, TextureView.ISurfaceTextureListener, Camera.IAutoFocusCallback
     {
         public Camera camera;
 
@@ -45,7 +45,7 @@ namespace JalreRex.Droid.CustomRenderer
         /// Last constructed renderer; other code reaches the camera through this, so a second
         /// construction replaces it.
         /// </summary>
-        public static CameraRenderer1 Instance { get; set; }
+        public static CameraRenderer Instance { get; set; }
 
         public int timercounter { get; private set; }
         public AppTimer timer { get; private set; }
@@ -53,7 +53,7 @@ namespace JalreRex.Droid.CustomRenderer
         public string SessionFolder { get; private set; }
         public Size OptimalImageSize { get; private set; }
 
-        public CameraRenderer1(Context ctx) : base(ctx)
+        public CameraRenderer(Context ctx) : base(ctx)
         {
             Instance = this;
             InitDirectory();

@@ -16,7 +16,7 @@ using JalreRex.Droid.CustomRenderer;
 namespace JalreRex.Droid.DependencyServices
 {
     /// <summary>
-    /// Forwards to the live CameraRenderer1 instance. ChangeFlash, SwitchCamera, TakePicture and
+    /// Forwards to the live CameraRenderer instance. ChangeFlash, SwitchCamera, TakePicture and
     /// TakeBoomerangPicture assume it exists, while StartCamera, StopCamera and TryToFocus skip
     /// when it is null.
     /// </summary>
@@ -24,48 +24,48 @@ namespace JalreRex.Droid.DependencyServices
     {
         public void ChangeFlash()
         {
-            CameraRenderer1.Instance.ChangeFlash();
+            CameraRenderer.Instance.ChangeFlash();
         }
 
         public void SwitchCamera()
         {
-			CameraRenderer1.Instance.SwitchCamera ();
+			CameraRenderer.Instance.SwitchCamera ();
         }
 
         public void TakePicture()
         {
-			CameraRenderer1.Instance.TakePicture ();
+			CameraRenderer.Instance.TakePicture ();
         }
 
         public bool IsFlashOn()
         {
 			// True when the renderer's camera has the torch on.
-			if (CameraRenderer1.Instance == null)
+			if (CameraRenderer.Instance == null)
 				return false;
 
-			return CameraRenderer1.Instance.camera?.GetParameters().FlashMode == "torch";
+			return CameraRenderer.Instance.camera?.GetParameters().FlashMode == "torch";
         }
 
         public void StartCamera()
         {
-            if (CameraRenderer1.Instance != null)
-                CameraRenderer1.Instance.StartCamera();
+            if (CameraRenderer.Instance != null)
+                CameraRenderer.Instance.StartCamera();
         }
 
         public void StopCamera()
         {
-            if (CameraRenderer1.Instance != null)
-                CameraRenderer1.Instance.StopCamera();
+            if (CameraRenderer.Instance != null)
+                CameraRenderer.Instance.StopCamera();
         }
 
         public void TryToFocus()
         {
-			if (CameraRenderer1.Instance != null)
-				CameraRenderer1.Instance.TryToFocus (new Xamarin.Forms.Point (0, 0));
+			if (CameraRenderer.Instance != null)
+				CameraRenderer.Instance.TryToFocus (new Xamarin.Forms.Point (0, 0));
         }
 
 		public  void TakeBoomerangPicture() {
-			CameraRenderer1.Instance.TakeBoomerangPicture();
+			CameraRenderer.Instance.TakeBoomerangPicture();
 		}
     }
 }

@@ -47,7 +47,7 @@ namespace JalreRex.Droid.CustomRenderer
             videoView.SetZOrderOnTop(true);
             videoView.SetZOrderMediaOverlay(true);
             activity.RunOnUiThread(() => videoView.Start());
-            videoView.SetOnPreparedListener(new Preparehandler());
+            videoView.SetOnPreparedListener(new PrepareHandler());
             MainActivity.Instance.HideSystemUI();
         }
 
@@ -64,7 +64,7 @@ namespace JalreRex.Droid.CustomRenderer
         }
     }
 
-    class Preparehandler : Java.Lang.Object, MediaPlayer.IOnPreparedListener
+    class PrepareHandler : Java.Lang.Object, MediaPlayer.IOnPreparedListener
     {
         public void OnPrepared(MediaPlayer mp)
         {
