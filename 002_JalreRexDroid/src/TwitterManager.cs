@@ -89,9 +89,9 @@ namespace JalreRex.Droid
 
 			};
 
-			var activity = auth.GetUI (_activity);
+			var intent = auth.GetUI (_activity);
 
-            Xamarin.Forms.Forms.Context.StartActivity(activity);
+            Xamarin.Forms.Forms.Context.StartActivity(intent);
 		}
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace JalreRex.Droid
         {
 			Account account = AccountStore.Create(MainActivity.Instance, TwitterPassword).FindAccountsForService("twitter").FirstOrDefault();
 
-            return account != null ? true : false;
+            return account != null;
         }
     }
 }

@@ -14,7 +14,6 @@ using System.Linq;
 
 namespace JalreRex.Droid.CustomRenderer
 {
-	//AndroidCanvasView.cs
 	class AndroidCanvasView : Android.Views.View {
 
 		List<Bitmap> imgs;
@@ -59,8 +58,8 @@ namespace JalreRex.Droid.CustomRenderer
 			// Fits the frames to the target width in pixels. If that leaves them shorter than the
 			// target height, fits the height instead and centers horizontally. E.g. target
 			// 900x1350 with 1000x1000 frames gives h=900 < 1350, so h=1350, w=1350, x=-225.
-			w1 = JalreRexApp.ImageSize.W * (double)JalreRexApp.ScreenDensity;
-			h1 = JalreRexApp.ImageSize.H * (double)JalreRexApp.ScreenDensity;
+			w1 = JalreRexApp.ImageSize.W * JalreRexApp.ScreenDensity;
+			h1 = JalreRexApp.ImageSize.H * JalreRexApp.ScreenDensity;
 			w2 = imgs.First ().Width;
 			h2 = imgs.First ().Height;
 
@@ -81,7 +80,7 @@ namespace JalreRex.Droid.CustomRenderer
 				}
 				timer = null;
 			}
-			timer = new AppTimer (TimeSpan.FromMilliseconds ((double)timespanms),Timer_tick);
+			timer = new AppTimer (TimeSpan.FromMilliseconds (timespanms),Timer_tick);
 			timer.Start ();
 		}
 
@@ -170,7 +169,7 @@ namespace JalreRex.Droid.CustomRenderer
 				return;
 			timer.Stop();
 
-			timer = new AppTimer (TimeSpan.FromMilliseconds ((double)v),Timer_tick);
+			timer = new AppTimer (TimeSpan.FromMilliseconds (v),Timer_tick);
 			timer.Start ();
 		}
 

@@ -91,7 +91,7 @@ namespace JalreRex.Droid.CustomRenderer
                 // way, so the preview is treated as portrait.
                 param.SetPreviewSize(Preview.Height, Preview.Width);
 
-                var Picture = ((param.SupportedPictureSizes.OrderByDescending(x => x.Width)).FirstOrDefault());
+                var Picture = param.SupportedPictureSizes.OrderByDescending(x => x.Width).FirstOrDefault();
                 param.SetPictureSize(Picture.Width, Picture.Height);
 
                 OptimalImageSize = new Size(Preview.Height, Preview.Width);

@@ -89,10 +89,8 @@ namespace JalreRex.Droid.CustomRenderer
                         // is the turn since the last event, e.g. from 0 to pi/2 rad is 90 degrees.
                         var a1 = Math.Atan2(this.oldY1 - this.oldY2, this.oldX1 - this.oldX2);
                         var a2 = Math.Atan2(y1 - y2, x1 - x2);
-                        // The value is still in radians here, despite the name; the next line
-                        // converts it.
-                        float degreeAngle = (float)(a2 - a1);
-                        Angle = (degreeAngle * 180 / (float)Math.PI);
+                        float radianAngle = (float)(a2 - a1);
+                        Angle = (radianAngle * 180 / (float)Math.PI);
                         // Old points are replaced so the next Angle is relative to this event, not
                         // to the start.
                         this.oldX1 = x1;

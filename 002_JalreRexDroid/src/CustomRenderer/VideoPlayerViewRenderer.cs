@@ -32,8 +32,7 @@ namespace JalreRex.Droid.CustomRenderer
                 RemoveView(this.view);
             var activity = this.Context as Android.App.Activity;
 
-            var view = activity.LayoutInflater.Inflate(Resource.Layout.VideoLayout, this, false);
-            this.view = view;
+            this.view = activity.LayoutInflater.Inflate(Resource.Layout.VideoLayout, this, false);
             
 
             AddView(this.view);

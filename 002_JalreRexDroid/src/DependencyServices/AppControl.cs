@@ -46,7 +46,6 @@ namespace JalreRex.Droid.DependencyServices
 			// Returns the first address resolved for the local host name, which may be IPv6 or
 			// loopback.
 			IPAddress[] addressList = Dns.GetHostAddresses(Dns.GetHostName());
-			var myip = string.Empty;
 			if (addressList != null && addressList [0] != null) {
 				return addressList[0].ToString();
 			}

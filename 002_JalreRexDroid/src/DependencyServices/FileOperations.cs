@@ -259,7 +259,7 @@ namespace JalreRex.Droid.DependencyServices
 				Intent.ActionPick,
 				Android.Provider.MediaStore.Images.Media.ExternalContentUri);
 			imageIntent.SetType("image/*");
-			((Android.App.Activity)MainActivity.Instance).StartActivityForResult(
+			MainActivity.Instance.StartActivityForResult(
 				imageIntent, 1);
 
 			return "";

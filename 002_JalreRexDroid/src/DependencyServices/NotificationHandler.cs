@@ -21,7 +21,7 @@ namespace JalreRex.Droid.DependencyServices
         public void MakeToast(string message, int duration)
         {
             // Zero maps to Short; any other value shows a Long toast.
-            Android.Widget.Toast.MakeText(Android.App.Application.Context, message, (duration == 0 ? Android.Widget.ToastLength.Short : Android.Widget.ToastLength.Long)).Show();
+            Android.Widget.Toast.MakeText(Android.App.Application.Context, message, (duration == JalreRex.Model.ToastDuration.Short ? Android.Widget.ToastLength.Short : Android.Widget.ToastLength.Long)).Show();
         }
     }
 }

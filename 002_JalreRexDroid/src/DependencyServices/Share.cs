@@ -125,8 +125,6 @@ namespace JalreRex.Droid.DependencyServices
 
 		public void OnSuccess(Java.Lang.Object result)
 		{
-			var accessToken = AccessToken.CurrentAccessToken;
-
 			Toast.MakeText (Forms.Context, "success" + result.ToString(), ToastLength.Short).Show ();
 		}
 	}
