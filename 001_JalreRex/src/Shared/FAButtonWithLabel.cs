@@ -73,7 +73,7 @@ namespace JalreRex.Shared
 					VerticalTextAlignment = TextAlignment.Center,
 					HorizontalOptions = LayoutOptions.FillAndExpand,
 					HorizontalTextAlignment = TextAlignment.Center,
-					FontSize = (double)iconsize
+					FontSize = iconsize
 				},  0, 0);
 
 				this.Children.Add (_label = new Label{

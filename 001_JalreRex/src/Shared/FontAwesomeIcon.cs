@@ -11,7 +11,7 @@ namespace JalreRex.Shared {
 			// font family.
 			FontFamily = "lolphotobooth";
 			this.Text = fontAwesomeIcon;
-			this.FontSize = (double)fontsize;
+			this.FontSize = fontsize;
 			this.TextColor = Color.Default;
 			this.HorizontalTextAlignment = TextAlignment.Center;
 			this.VerticalTextAlignment = TextAlignment.Center;

@@ -138,14 +138,6 @@ namespace JalreRex.Shared
 		/// offset is 75.
 		/// </summary>
 		public void FullHeight(double w, double h){
-			var offsetX = Content.TranslationX;
-			var offsetY = Content.TranslationY;
-
-			var offsetanchorX = Content.AnchorX;
-			var offsetanchorY = Content.AnchorY;
-
-
-
 			double imgW = JalreRexApp.ImageSizeAfterResized.W;
 			double imgH = JalreRexApp.ImageSizeAfterResized.H;
 

@@ -34,7 +34,7 @@ namespace JalreRex.Shared {
 			this.GestureRecognizers.Add (gr);
 			this.Margin = 5.0;
 
-			btn_frame = btn_frame = new Frame{
+			btn_frame = new Frame{
 				HasShadow = false,
 				Padding = pad,
 				CornerRadius = (float)lblCorner,

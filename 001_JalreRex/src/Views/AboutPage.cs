@@ -34,13 +34,13 @@ namespace JalreRex.Views
 				Device.OpenUri (new Uri ("tel:" + MESSAGE.BODY_CONTACT_TEL));
 			});
 
-			var tapSocialUs = new TapGestureRecognizer ();
-			tapSocialUs.Command = new Command (() => {
+			var tapEmail = new TapGestureRecognizer ();
+			tapEmail.Command = new Command (() => {
 				Device.OpenUri (new Uri ("mailto:" + MESSAGE.BODY_CONTACT_EMAIL));
 			});
 
-			var tapAddress = new TapGestureRecognizer ();
-			tapAddress.Command = new Command (() => {
+			var tapSocial = new TapGestureRecognizer ();
+			tapSocial.Command = new Command (() => {
 				Device.OpenUri (new Uri ("http://" + MESSAGE.BODY_CONTACT_SOCIAL));
 			});
 
@@ -53,13 +53,11 @@ namespace JalreRex.Views
 			var contactLabel = new Label { Text = MESSAGE.BODY_CONTACT_TEL };
 			contactLabel.GestureRecognizers.Add (tapContactUs);
 
-			var socialLabel = new Label { Text = MESSAGE.BODY_CONTACT_EMAIL };
-			socialLabel.GestureRecognizers.Add (tapSocialUs);
+			var emailLabel = new Label { Text = MESSAGE.BODY_CONTACT_EMAIL };
+			emailLabel.GestureRecognizers.Add (tapEmail);
 
-			// Despite its name this label shows the social handle and opens the link, not the
-			// email.
-			var emailLabel = new Label { Text = MESSAGE.BODY_CONTACT_SOCIAL };
-			emailLabel.GestureRecognizers.Add (tapAddress);
+			var socialLabel = new Label { Text = MESSAGE.BODY_CONTACT_SOCIAL };
+			socialLabel.GestureRecognizers.Add (tapSocial);
 
 			var addressLabel = new Label { Text = MESSAGE.BODY_CONTACT_ADDRESS };
 			addressLabel.Margin = new Thickness (0, -5, 0, 0);
@@ -76,12 +74,12 @@ namespace JalreRex.Views
 			var stackEmail = new StackLayout { Orientation = StackOrientation.Horizontal };
 			stackEmail.Margin = new Thickness (10, 0, 0, 0);
 			stackEmail.Children.Add (new Label { Text = "Email: " });
-			stackEmail.Children.Add (socialLabel);
+			stackEmail.Children.Add (emailLabel);
 
 			var stackInstagram = new StackLayout { Orientation = StackOrientation.Horizontal };
 			stackInstagram.Margin = new Thickness (10, 0, 0, 0);
 			stackInstagram.Children.Add (new Label { Text = "Instagram: " });
-			stackInstagram.Children.Add (emailLabel);
+			stackInstagram.Children.Add (socialLabel);
 
 			var stackAddress = new StackLayout { Orientation = StackOrientation.Vertical };
 			stackAddress.Margin = new Thickness (10, 20, 10, 20);

@@ -100,7 +100,6 @@ namespace JalreRex.Views
 		void ExecuteNext()
 		{
 			HideToolbars (true);
-			var fo = DependencyService.Get<IFileOperations> ();
 			framecounter = 0;
 			// The timespan update is sent before restart so the replay starts at the new speed.
 			boomerangAnimView.Command = CanvasViewCommand.updateTimespan;

@@ -16,7 +16,7 @@ namespace JalreRex.Views
     public class CameraPage : BaseContentPage
     {
         public static CameraPage Instance;
-        private StackLayout fc;
+        private StackLayout borderTop;
         private RelativeLayout rl;
         private ICameraOperation co;
         private StackLayout sl_square, sl_menu;
@@ -31,7 +31,7 @@ namespace JalreRex.Views
         {
             set
             {
-                fc = value;
+                borderTop = value;
             }
         }
 
@@ -152,7 +152,7 @@ namespace JalreRex.Views
             btn_capture.SetActive(true);
         }
 
-        private void IntializeLayout()
+        private void InitializeLayout()
         {
             if (JalreRexApp.ImageSize == null)
                 JalreRexApp.ImageSize = new ImageSize();
@@ -484,7 +484,6 @@ namespace JalreRex.Views
                 {
                     //Add QRcode overlay
                     var qrSize = JalreRexApp.CurrentProject.Template.GetQRCodeSize();
-                    var qrPostion = JalreRexApp.CurrentProject.Template.GetQRPosition();
                     var qrOverlayPos = JalreRexApp.CurrentProject.Template.GetQROverlayPosition();
                     var scaleX = JalreRexApp.ImageSize.W / tw;
                     var scaleY = JalreRexApp.ImageSize.H / th;
@@ -749,7 +748,7 @@ namespace JalreRex.Views
             InitializeFrameAnimation();
             base.OnAppearing();
 
-            IntializeLayout();
+            InitializeLayout();
 
             if (String.IsNullOrEmpty(JalreRexApp.CaptureMode) || JalreRexApp.CurrentProject.CaptureMode == "WITHOUT_BOOMERANG")
             {

@@ -18,7 +18,7 @@ namespace JalreRex.Views
 	{
 
 		#region Property
-		private bool kj;
+		private bool templateKept;
 		RelativeLayout rl_mainlayout;
 		Grid grid_drawingtools;
 		Grid grid_button;
@@ -44,7 +44,7 @@ namespace JalreRex.Views
 		Command DeleteCommand, PaintCommand, TextCommand, ClearCommand;
 		public Command NextCommand;
 		Command StickerCommand, StickerSelectedCommand;
-		Command TappedCommad, Tapped2xCommand;
+		Command TappedCommand, Tapped2xCommand;
 		Command MirrorCommand;
 		StackLayout sl_square;
 		object _selectedobj;
@@ -78,7 +78,7 @@ namespace JalreRex.Views
 
 		private bool _keepTemplate {
 			set {
-				kj = value;
+				templateKept = value;
 			}
 		}
 
@@ -110,7 +110,7 @@ namespace JalreRex.Views
 				SelectedObject = null;
 			});
 
-			TappedCommad = new Command((e) =>
+			TappedCommand = new Command((e) =>
 			{
 				SelectedObject = e;
 			});
@@ -603,8 +603,7 @@ namespace JalreRex.Views
 				SetView(main_grid);
 			}
 			else {
-				Grid x = new Grid { BackgroundColor = Color.Black };
-				SetView(x);
+				SetView(new Grid { BackgroundColor = Color.Black });
 			}
 		}
 
@@ -614,7 +613,7 @@ namespace JalreRex.Views
 		/// </summary>
 		private void SetTopMost(View v)
 		{
-			if (v is ImageWithTouch && (ImageWithTouch)v == drawing_board)
+			if (v is ImageWithTouch && v == drawing_board)
 			{
 				drawing_board.Command = DrawingCommand.Enable;
 				drawing_board.Command = DrawingCommand.Empty;
@@ -638,7 +637,7 @@ namespace JalreRex.Views
 												return JalreRexApp.ImageSize.H;
 											}));
 			}
-			else if (v is PinchToZoomContainer && (PinchToZoomContainer)v == sticker_container)
+			else if (v is PinchToZoomContainer && v == sticker_container)
 			{
 				sticker_container.IsEnabled = true;
 				rl_mainlayout.Children.Remove(sticker_container);
@@ -660,7 +659,7 @@ namespace JalreRex.Views
 												return parent.Height;
 											}));
 			}
-			else if (v is PinchToZoomContainer && (PinchToZoomContainer)v == txt_container)
+			else if (v is PinchToZoomContainer && v == txt_container)
 			{
 				txt_container.IsEnabled = true;
 				rl_mainlayout.Children.Remove(txt_container);

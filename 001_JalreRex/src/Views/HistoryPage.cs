@@ -14,10 +14,10 @@ namespace JalreRex.Views
 	{
 		bool isLoggedIn;
 
-		static HistoryPage oh;
+		static HistoryPage instance;
 		public static HistoryPage Instance
 		{
-			set { oh = value; }
+			set { instance = value; }
 		}
 
 		public HistoryPage() : base (true)
@@ -32,8 +32,6 @@ namespace JalreRex.Views
 		{
 			try
 			{
-				DependencyService.Get<IFileOperations>();
-
 				var resultSync = await JalreRexApp.SyncHistory();
 				// A null result leaves isLoggedIn at its previous value, which is false on the
 				// first load.

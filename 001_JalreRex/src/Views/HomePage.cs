@@ -306,7 +306,6 @@ namespace JalreRex.Views
             {
                 var result = response.GetResult();
 				JalreRexApp.InitialParameter=(JalreRexInitialParameter)JsonConvert.DeserializeObject (result, typeof(JalreRexInitialParameter));
-                var tags = JalreRexApp.InitialParameter.PublicTags;
 				// The app exits after the alert, whether or not a store link matched the OS
 				// string. Only "android" and "ios" open a store page.
 				// Shown once the page is up: the constructor waits for this method, so an alert

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -134,11 +135,11 @@ namespace JalreRex.Views
 
                 IsBusy = true;
                 var share = DependencyService.Get<IShare>();
-                string dummy = "";
-                dummy =await Extensions.DownloadFile(data.Video,true);
+                string sharedPath = "";
+                sharedPath =await Extensions.DownloadFile(data.Video,true);
 
-                if (dummy != "error")
-                    await share.ShareViaIntent(dummy, null, true);
+                if (sharedPath != "error")
+                    await share.ShareViaIntent(sharedPath, null, true);
                 else
                     DependencyService.Get<INotificationHandler>().MakeToast("Fail to download your images, make sure your internet connection is available.", NotificationType.Warning);
                 IsBusy = false;
@@ -153,20 +154,20 @@ namespace JalreRex.Views
 
                 IsBusy = true;
                 var share = DependencyService.Get<IShare>();
-                string dummy = "";
+                string sharedPath = "";
                 // On Android the shared item is a local file path, because the file is downloaded
                 // first. On iOS it is the remote URL. Any other OS value shares an empty string.
                 if (JalreRexApp.OS == "android")
                 {
-                    dummy =await Extensions.DownloadFile(dataPath,true);
+                    sharedPath =await Extensions.DownloadFile(dataPath,true);
                 }
                 else if (JalreRexApp.OS == "ios")
                 {
-                    dummy = dataPath.Url;
+                    sharedPath = dataPath.Url;
                 }
 
-                if (dummy != "error")
-                    await share.ShareViaIntent(dummy, null, true);
+                if (sharedPath != "error")
+                    await share.ShareViaIntent(sharedPath, null, true);
                 else
                     DependencyService.Get<INotificationHandler>().MakeToast("Fail to download your images, make sure your internet connection is available.", NotificationType.Warning);
                 IsBusy = false;
@@ -237,7 +238,7 @@ namespace JalreRex.Views
 
                     // Only exactly 200 counts as sent. Any other status shows the server's error
                     // message, empty when the body is not HttpClientErrorResponse.
-                    if (response != null && (int)response.StatusCode == 200)
+                    if (response != null && response.StatusCode == HttpStatusCode.OK)
                     {
                         DependencyService.Get<INotificationHandler>().MakeToast(MESSAGE.BODY_EMAIL_SENT);
                         closeEmailPopup();
@@ -251,7 +252,7 @@ namespace JalreRex.Views
                     }
 
 
-                    if ((int)response.StatusCode != 200)
+                    if (response.StatusCode != HttpStatusCode.OK)
                         await DisplayAlert("Oops!", response.GetError().Message, "OK");
 
                 }
@@ -284,11 +285,11 @@ namespace JalreRex.Views
                     await DisplayAlert("Failed!", "Please check your internet connection", "OK");
                     return;
                 }
-                if ((int)res.StatusCode != 200)
+                if (res.StatusCode != HttpStatusCode.OK)
                 {
                     await DisplayAlert("Sorry!", res.GetError().Message, "OK");
                 }
-                if ((int)res.StatusCode == 200)
+                if (res.StatusCode == HttpStatusCode.OK)
                     await DisplayAlert("Success!", "Please take your photo at print station", "OK");
 
             });
@@ -349,7 +350,7 @@ namespace JalreRex.Views
                 // second from the end and the project id third. For "host/p/123/ABC" +
                 // "/?isapprequest=true", the project id is "123". Appending "&sessionid=..." keeps
                 // both positions unless the session id itself contains a '/'.
-                var strArray = url.Split('/').ToArray();
+                var strArray = url.Split('/');
                 var projectid = strArray[strArray.Length - 3];
 
                 var res = await Helpers.GetWebRequest(url, 30, false, false);
@@ -371,7 +372,7 @@ namespace JalreRex.Views
                 // project call succeeds.
                 var resProject = await Helpers.GetWebRequest($"{CONSTANT.APISERVER}api/jalrerex/project/{projectid}/{ImageCode}", 20, false, false);
 
-                if (resProject == null || (int)resProject.StatusCode != 200)
+                if (resProject == null || resProject.StatusCode != HttpStatusCode.OK)
                 {
                     IsBusy = false;
 
@@ -392,7 +393,7 @@ namespace JalreRex.Views
                     IsJalreRex = true;
                      
                 
-                if ((int)res.StatusCode != 200)
+                if (res.StatusCode != HttpStatusCode.OK)
                 {
                     IsBusy = false;
 
@@ -407,7 +408,7 @@ namespace JalreRex.Views
                 }
                 data = null;
 
-                if ((int)res.StatusCode == 200)
+                if (res.StatusCode == HttpStatusCode.OK)
                 {
                     string result = res.GetResult();
                     data = JsonConvert.DeserializeObject<MobileAppModel>(result);
@@ -605,7 +606,7 @@ namespace JalreRex.Views
                     IsBusy = false;
                     // GetResult is read twice, once to test it for empty and once to parse it. An
                     // empty body skips the strip rather than failing to deserialize.
-                    if (res != null && (int)res.StatusCode == 200 && !string.IsNullOrEmpty(res.GetResult()))
+                    if (res != null && res.StatusCode == HttpStatusCode.OK && !string.IsNullOrEmpty(res.GetResult()))
                     {
                         var ImagePathList = JsonConvert.DeserializeObject<List<string>>(res.GetResult());
                         if (ImagePathList.Count > 0)

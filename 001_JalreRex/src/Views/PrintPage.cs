@@ -37,9 +37,9 @@ namespace JalreRex.Views
 	
 	        public CustomButton btn_print { get; set; }
 	
-	        private static PrintPage xc;
+	        private static PrintPage instance;
 	
-	        public static PrintPage Instance { set { xc = value; } }
+	        public static PrintPage Instance { set { instance = value; } }
 	
 	        IFileOperations fo;
 	
@@ -359,7 +359,6 @@ namespace JalreRex.Views
 										{
 											url2 += string.Format("&sessionid={0}", JalreRexApp.SessionId);
 										}
-										var test = url2.Split('/').ToArray();
 	                                    await Helpers.GetWebRequest(url2, 30, anonymous: false, autoconvertjson: false);
 								    }
 	                                IsBusy = false;

@@ -108,19 +108,19 @@ namespace JalreRex.Views
 						Password = e_password.Text
 					};
 					IsBusy = true;
-					HttpResponseMessage inviteResponse = await Helpers.PostWebRequest(string.Format("{0}api/account/register", CONSTANT.APISERVER),
+					HttpResponseMessage registerResponse = await Helpers.PostWebRequest(string.Format("{0}api/account/register", CONSTANT.APISERVER),
 						JsonConvert.SerializeObject(param), true, 20, false, true);
 					IsBusy = false;
-					if (inviteResponse == null)
+					if (registerResponse == null)
 					{
 						await DisplayAlert("Failed!", "Please check your internet connection", "OK");
 						return;
 					}
 					else
 					{
-						if (inviteResponse.StatusCode != System.Net.HttpStatusCode.OK)
+						if (registerResponse.StatusCode != System.Net.HttpStatusCode.OK)
 						{
-							var err = inviteResponse.GetError();
+							var err = registerResponse.GetError();
 							await DisplayAlert("Failed!", err.Message, "OK");
 							return;
 						}

@@ -204,19 +204,19 @@ namespace JalreRex.Views
 							Currentpassword = e_currentpassword.Text
 						};
 						IsBusy = true;
-						HttpResponseMessage inviteResponse = await Helpers.PostWebRequest(string.Format("{0}api/account/update", CONSTANT.APISERVER),
+						HttpResponseMessage updateResponse = await Helpers.PostWebRequest(string.Format("{0}api/account/update", CONSTANT.APISERVER),
 							JsonConvert.SerializeObject(param), true,
 							0, true, true);
 						IsBusy = false;
-						if (inviteResponse == null)
+						if (updateResponse == null)
 						{
 							await DisplayAlert("Failed!", "Please check your internet connection", "Ok");
 						}
 						else
 						{
-							if (inviteResponse.StatusCode != System.Net.HttpStatusCode.OK)
+							if (updateResponse.StatusCode != System.Net.HttpStatusCode.OK)
 							{
-								await DisplayAlert("Info!", "Sorry, " + inviteResponse.GetError().Message, "Ok");
+								await DisplayAlert("Info!", "Sorry, " + updateResponse.GetError().Message, "Ok");
 							}
 							else
 							{
