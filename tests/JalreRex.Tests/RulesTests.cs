@@ -139,7 +139,8 @@ namespace JalreRex.Tests
 				Assert.True(Load(server, "old"));
 				var oldEvent = Path.Combine(server.Data, "old", "event.json");
 				File.WriteAllText(oldEvent, File.ReadAllText(oldEvent).Replace("\"LastUpdateDate\":\"2026-01-01", "\"LastUpdateDate\":\"2026-02-01"));
-				AppRun.Picture(Path.Combine(server.Data, "old", "frame.png"), 12, 18, SkiaSharp.SKColors.Green, SkiaSharp.SKColors.Green);
+				// Written beside and moved in place: the server may still hold the old file open.
+				File.Move(AppRun.Picture(Path.Combine(server.Data, "old", "frame.new"), 12, 18, SkiaSharp.SKColors.Green, SkiaSharp.SKColors.Green), Path.Combine(server.Data, "old", "frame.png"), true);
 				Assert.True(Load(server, "new"));
 
 				Assert.True(Load(server, "old"));
