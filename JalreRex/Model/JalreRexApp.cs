@@ -212,7 +212,7 @@ namespace JalreRex.Model
             if (httpResponse == null)
             {
                 JalreRex.Views.HomePage.Instance.IsBusy = false;
-                DependencyService.Get<IFileOperations>().SaveStringToFile(PATH.PROJECT, JsonConvert.SerializeObject((await GetSavedProject()).Where(p => p.Url.ToLower() != JalreRexApp.Project.Url.ToLower())));
+                await DropSavedProject();
                 await JalreRex.Views.HomePage.Instance.LoadProjects();
                 await JalreRex.Views.HomePage.Instance.DisplayAlert("You are offline!", "Please check your internet connection", "OK");
                 return false;
@@ -225,7 +225,7 @@ namespace JalreRex.Model
                 var error = httpResponse.GetError();
                 if (!string.IsNullOrEmpty(error.Message))
                     JalreRexApp.ShowMessage(error.Message, "Info!", true);
-                DependencyService.Get<IFileOperations>().SaveStringToFile(PATH.PROJECT, JsonConvert.SerializeObject((await GetSavedProject()).Where(p => p.Url.ToLower() != JalreRexApp.Project.Url.ToLower())));
+                await DropSavedProject();
                 await JalreRex.Views.HomePage.Instance.LoadProjects();
 
                 return false;
@@ -403,6 +403,14 @@ namespace JalreRex.Model
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Saves the event list without the current project; the others stay.
+        /// </summary>
+        static async Task DropSavedProject()
+        {
+            DependencyService.Get<IFileOperations>().SaveStringToFile(PATH.PROJECT, JsonConvert.SerializeObject((await GetSavedProject()).Where(p => p.Url.ToLower() != JalreRexApp.Project.Url.ToLower())));
         }
 
         /// <summary>
